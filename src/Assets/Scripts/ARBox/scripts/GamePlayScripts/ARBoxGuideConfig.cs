@@ -1,0 +1,6 @@
+public class ARBoxGuideConfig
+{
+  public float width;
+  public float height;
+  public string imgUrl;
+}

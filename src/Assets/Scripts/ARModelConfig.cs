@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class ARModelConfig
+{
+    public int idx;
+    public string modelName;
+}
