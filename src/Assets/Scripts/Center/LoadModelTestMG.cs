@@ -70,7 +70,7 @@ public class LoadModelTestMG : MonoBehaviour
             string str = $"[ModelShowScene] 加载模型{obj.DebugName}成功";
             TraceLog.Instance.Log(str, LogLevel.Trace);
             modelPrefab = Instantiate(prefab);
-            modelPrefab.AddComponent<ModelShowFinger>();
+            modelPrefab.AddComponent<ModelTraslate>();
             if (modelParent.transform.childCount > 0)
             {
                 DestroyImmediate(modelParent.transform.GetChild(0).gameObject);

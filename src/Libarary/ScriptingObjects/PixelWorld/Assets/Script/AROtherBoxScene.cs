@@ -11,10 +11,11 @@ using UnityEngine.Networking;
 using UnityEngine.ResourceManagement.AsyncOperations;
 using UnityEngine.UI;
 
-public class LitBetterList<T> {
+public class JsonBetterList<T> {
     public delegate int CompareFunc (T left, T right);
     public T[] buffer;
     public int size;
+    public int Count { get { return this.size; } }
     [System.Diagnostics.DebuggerHiddenAttribute]
    [System.Diagnostics.DebuggerStepThroughAttribute]
    public System.Collections.Generic.IEnumerator<T> GetEnumerator () {

@@ -2,8 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.XR.ARFoundation;
-using PublicMethod.Data;
-using PublicMethod;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using System;
