@@ -40,6 +40,9 @@ namespace UnityEngine
         /// <summary>Root objects of the loaded scene (and the kept ones).</summary>
         public static List<GameObject> Roots { get { return s_Roots.Where(g => !g.m_Destroyed).ToList(); } }
 
+        /// <summary>Is the object kept across scene loads (DontDestroyOnLoad).</summary>
+        public static bool IsKept(GameObject go) { return go.transform.root.gameObject.m_DontDestroy; }
+
         /// <summary>Forget everything: objects, scenes in progress, time (for a fresh start).</summary>
         public static void Reset()
         {
