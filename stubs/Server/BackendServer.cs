@@ -146,7 +146,8 @@ namespace Backend
             {
                 case "collect/modList":
                     JsonNode list = data["users"][form["userId"] ?? ""];
-                    return new JsonObject { ["code"] = 100, ["modList"] = list != null ? list.DeepClone() : new JsonArray() }.ToJsonString(JsonOut);
+                    if (list == null) return "{\"code\":101,\"msg\":\"user not found\"}";
+                    return new JsonObject { ["code"] = 100, ["modList"] = list.DeepClone() }.ToJsonString(JsonOut);
                 case "nft/hall/getnode": return Get(nodes, form);
                 case "nft/hall/setnode": return Set(nodes, form);
                 case "nft/hall/getpartconfig": return Get(parts, form);
