@@ -114,10 +114,12 @@ namespace UnityEngine
         {
             get
             {
-                float sinx = 2f * (w * x - y * z);
-                float ex = Math.Abs(sinx) >= 1f ? (float)(Math.Sign(sinx) * Math.PI / 2) : (float)Math.Asin(sinx);
-                float ey = (float)Math.Atan2(2f * (w * y + x * z), 1f - 2f * (x * x + y * y));
+                float sinx = 2f * (w * x - y * z), sy = 2f * (w * y + x * z), cy = 1f - 2f * (x * x + y * y);
+                double cosx = Math.Sqrt(sy * sy + cy * cy);
+                float ex = (float)Math.Atan2(sinx, cosx);
+                float ey = (float)Math.Atan2(sy, cy);
                 float ez = (float)Math.Atan2(2f * (w * z + x * y), 1f - 2f * (x * x + z * z));
+                if (cosx < 1e-3) { ey = (float)Math.Atan2(2f * (w * y - x * z), 1f - 2f * (y * y + z * z)); ez = 0; } // x = +-90: y and z turn about one axis
                 return new Vector3(Wrap(ex * Mathf.Rad2Deg), Wrap(ey * Mathf.Rad2Deg), Wrap(ez * Mathf.Rad2Deg));
             }
         }
