@@ -113,6 +113,9 @@ public class HallTests
             Assert.True(Harness.Find("ARBoxPartPillors_1").transform.Find("PartSelect").gameObject.activeSelf);
             h.Run("click FinishChange");
             Assert.Null(Harness.Find("BoxPartPanel"));
+            h.Run("click OpenBoxPartPanel");    // it opens again on the walls
+            Assert.NotNull(Harness.Find("WallList"));
+            Assert.Null(Harness.Find("ZhuziList"));
             Assert.Equal("{\"wallName\":\"Wall_Brick\",\"ceilingName\":\"Ceiling_defult\",\"floorName\":\"Floor_defult\",\"pillorsName\":\"Pillars_Gold\"}", Saved(h, "getpartconfig"));
 
             h.Run("click Back", "send LoadARHall");
@@ -132,6 +135,7 @@ public class HallTests
             h.Run("click OpenSettiong", "click OpenDisplayPanel");
             Drag(h, "ARBoxModelItem_1", "GeZhi_2");
             Assert.Equal("Doll_Bear", Doll(2));
+            Assert.Equal(1, Host.Vibrations);
             Assert.Equal(Layout(2, "Bear"), Saved(h));
 
             h.Run("click Back", "send LoadARHall", "tap 540 960");

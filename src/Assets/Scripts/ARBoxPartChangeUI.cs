@@ -218,7 +218,7 @@ public class ARBoxPartChangeUI : MonoBehaviour
     public void FinishChange()
     {
         this.gameObject.SetActive(false);
-        InitBtnRoot();
+        ShowChangeWall();
     }
 
     private void InitWallList()
