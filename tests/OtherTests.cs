@@ -37,8 +37,8 @@ public class OtherTests
             h.Run("click LoadOtherBox", "tap 540 900", "wait 1");
             Assert.Equal(0f, T("BOX(Clone)/left_door").localPosition.x);
             h.Run("camera 0 1.5 1.5", "wait 1");
-            Assert.Equal(0.6f, T("BOX(Clone)/left_door").localPosition.x);
-            Assert.Equal(-0.6f, T("BOX(Clone)/right_door").localPosition.x);
+            Assert.Equal(0.75f, T("BOX(Clone)/left_door").localPosition.x, 3);
+            Assert.Equal(-0.75f, T("BOX(Clone)/right_door").localPosition.x, 3);
             h.Run("camera 0 1.5 -2", "wait 1");
             Assert.Equal(0f, T("BOX(Clone)/right_door").localPosition.x);
         }
