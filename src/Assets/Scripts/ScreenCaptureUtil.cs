@@ -20,6 +20,7 @@ public class ScreenCaptureUtil
             tex.ReadPixels(new Rect(0, 0, width, height), 0, 0);
             tex.Apply();
             byte[] bytes = tex.EncodeToPNG();
+            UnityEngine.Object.Destroy(tex);
 
             string dir = Application.persistentDataPath + "/capture";
             if (!Directory.Exists(dir))
