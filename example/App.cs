@@ -296,7 +296,7 @@ public class App : IDisposable
         Text text = go.GetComponent<Text>();
         if (text != null && text.text.Length > 0) sb.Append(" text=\"").Append(text.text.Replace("\n", "\\n")).Append('"');
         RawImage raw = go.GetComponent<RawImage>();
-        if (raw != null && raw.texture != null) sb.Append(" texture=").Append(raw.texture.name).Append(' ').Append(raw.texture.width).Append('x').Append(raw.texture.height);
+        if (raw != null && raw.texture != null) sb.Append(" texture=").Append(raw.texture.name.Length > 0 ? raw.texture.name + " " : "").Append(raw.texture.width).Append('x').Append(raw.texture.height);
         InputField input = go.GetComponent<InputField>();
         if (input != null) sb.Append(" input=\"").Append(input.text).Append('"');
         Renderer rend = go.GetComponent<Renderer>();

@@ -45,3 +45,32 @@ public class NetworkTests
         }
     }
 }
+
+public class ModelListRequestTests
+{
+    static string Tip() { return Harness.Find("TipInfo").transform.Find("Info").GetComponent<UnityEngine.UI.Text>().text; }
+
+    [Fact]
+    public void AReplyWhoseCodeIsNot100ShowsTheRequestError()
+    {
+        using (Harness h = new Harness())
+        {
+            h.Run("send Init nobody", "send LoadARScene");
+            Assert.Equal("网络请求异常", Tip());
+            Assert.Contains("[DataAnalysis] SceneEnter scene:AR玩偶场景 modelCount:0", h.App.Logs);
+        }
+    }
+
+    [Fact]
+    public void AnUnreachableServerShowsTheNetworkErrorAndRecordsNoNet()
+    {
+        using (Harness h = new Harness(noServer: true))
+        {
+            h.Run("send Init 49222", "send LoadARScene");
+            Assert.Equal("网络请求错误", Tip());
+            Assert.Equal(0, Harness.Find("ScrollView").GetComponent<UnityEngine.UI.ScrollRect>().content.childCount);
+            h.Run("click Back");
+            Assert.Contains(h.App.Logs, l => l.StartsWith("[DataAnalysis] SceneExist scene:AR玩偶场景 modelCount:0 reason:用户退出 net:NO"));
+        }
+    }
+}

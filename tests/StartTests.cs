@@ -129,3 +129,52 @@ public class StartTests
         }
     }
 }
+
+public class NativeCommandTests
+{
+    [Theory]
+    [InlineData(false, "send LoadARScene", "ARShowScene", 1, null)]
+    [InlineData(false, "send LoadARModel Doll_Bear", "ARShowScene", 0, "Doll_Bear")]
+    [InlineData(true, "send LoadARScene", "ARVituralScene", 1, null)]
+    [InlineData(true, "send LoadARModel Doll_Bear", "ARVituralScene", 0, "Doll_Bear")]
+    [InlineData(false, "send LoadARHall", "ARShowBoxScene", -1, null)]
+    [InlineData(false, "send LoadModelShow Doll_Cat", "TestModel", -1, "Doll_Cat")]
+    public void NativeMessagesOpenTheSceneOfTheARMode(bool noAR, string command, string scene, int showType, string model)
+    {
+        using (Harness h = new Harness(noAR: noAR))
+        {
+            h.Run("click CancleDownLoad", "send Init 49222", command);
+            Assert.Equal("49222", GameDataManager.UID);
+            Assert.Equal(scene, Host.CurrentScene);
+            if (scene == "ARShowScene") Assert.Equal(showType, ARShowSceneManager.ShowType);
+            if (scene == "ARVituralScene") Assert.Equal(showType, ARVituralManager.ShowType);
+            if (showType == 0) Assert.Equal(model, scene == "ARShowScene" ? ARShowSceneManager.ShowModelName : ARVituralManager.ShowModelName);
+            if (scene == "TestModel") Assert.Equal(model, LoadModelTestMG.ShowModelName);
+        }
+    }
+
+    [Fact]
+    public void TheDemoHubButtonsOpenTheirScenes()
+    {
+        using (Harness h = new Harness(demo: true))
+        {
+            string[,] buttons =
+            {
+                { "LoadVituralScene", "ARShowScene" }, { "LoadScene", "ARShowScene" }, { "LoadSingleARScene", "ARShowScene" },
+                { "LoadARBoxScene", "ARShowBoxScene" }, { "LoadTestScene", "TestModel" }, { "LoadModelShowScene", "TestModel" },
+                { "LoadOtherBox", "AROtherBoxScene" }
+            };
+            for (int i = 0; i < buttons.GetLength(0); i++)
+            {
+                h.Run("click " + buttons[i, 0]);
+                Assert.Equal(buttons[i, 1], Host.CurrentScene);
+                h.Run("scene DemoScene");
+            }
+            Assert.Equal("10001", AROtherBoxScene.UUID);
+            GameDataManager.FinishARCore();
+            h.Run("click Clear");
+            Assert.False(GameDataManager.IsFinishARCore());
+            Assert.Empty(h.App.Native);
+        }
+    }
+}

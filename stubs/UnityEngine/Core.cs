@@ -135,11 +135,12 @@ namespace UnityEngine
         {
             if (name.Contains("/"))
             {
-                string[] parts = name.Trim('/').Split(new[] { '/' }, 2);
-                foreach (GameObject root in Host.s_Roots.ToList())
+                // "/a/b" starts at a root; "a/b" at any active object named a
+                string[] parts = name.TrimStart('/').Split(new[] { '/' }, 2);
+                foreach (GameObject go in Host.AllActive().ToList())
                 {
-                    if (root.name != parts[0] || !root.activeInHierarchy) continue;
-                    Transform t = root.transform.Find(parts[1]);
+                    if (go.name != parts[0] || (name.StartsWith("/") && go.transform.parent != null)) continue;
+                    Transform t = go.transform.Find(parts[1]);
                     if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
                 }
                 return null;
