@@ -84,6 +84,17 @@ public static class Ui
         return go.AddComponent<Camera>();
     }
 
+    /// <summary>The AR session, and its origin (raycast and plane managers) holding the phone's camera.</summary>
+    public static GameObject ARRig(Vector3 cameraPosition, Vector3 cameraEuler)
+    {
+        Obj("AR Session").AddComponent<UnityEngine.XR.ARFoundation.ARSession>();
+        GameObject origin = Obj("AR Session Origin");
+        origin.AddComponent<UnityEngine.XR.ARFoundation.ARRaycastManager>();
+        origin.AddComponent<UnityEngine.XR.ARFoundation.ARPlaneManager>();
+        MainCamera(cameraPosition, cameraEuler, origin.transform);
+        return origin;
+    }
+
     public static GameObject Obj(string name, Transform parent = null)
     {
         GameObject go = new GameObject(name);

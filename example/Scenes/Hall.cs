@@ -14,12 +14,8 @@ public static partial class Scenes
 
     static void Hall()
     {
-        GameObject session = Ui.Obj("AR Session");
-        session.AddComponent<ARSession>();
-        GameObject origin = Ui.Obj("AR Session Origin");
-        origin.AddComponent<ARRaycastManager>();
-        origin.AddComponent<ARPlaneManager>();
-        Ui.MainCamera(new Vector3(0, 1.5f, -6), new Vector3(15, 0, 0), origin.transform);
+        GameObject origin = Ui.ARRig(new Vector3(0, 1.5f, -6), new Vector3(15, 0, 0));
+        GameObject session = GameObject.Find("AR Session");
         Ui.LeanTouch();
 
         GameObject go = Ui.Obj("ARShowBoxSceneManager");

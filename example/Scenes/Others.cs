@@ -17,12 +17,8 @@ public static partial class Scenes
 
     static void OtherBox()
     {
-        GameObject session = Ui.Obj("AR Session");
-        session.AddComponent<ARSession>();
-        GameObject origin = Ui.Obj("AR Session Origin");
-        origin.AddComponent<ARRaycastManager>();
-        origin.AddComponent<ARPlaneManager>();
-        Ui.MainCamera(new Vector3(0, 1.5f, 0), new Vector3(20, 0, 0), origin.transform);
+        GameObject origin = Ui.ARRig(new Vector3(0, 1.5f, 0), new Vector3(20, 0, 0));
+        GameObject session = GameObject.Find("AR Session");
         Transform canvas = Ui.Canvas().transform;
         LoadingLogic loading = Ui.Loading(canvas);
         GameObject ui = Ui.Rect("UIRoot", canvas, 540, 960, 1080, 1920, false);

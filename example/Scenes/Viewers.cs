@@ -48,10 +48,7 @@ public static partial class Scenes
 
     static void ShowAR()
     {
-        GameObject origin = Ui.Obj("AR Session Origin");
-        origin.AddComponent<ARRaycastManager>();
-        origin.AddComponent<ARPlaneManager>();
-        Ui.MainCamera(new Vector3(0, 1.5f, 0), new Vector3(30, 0, 0), origin.transform);
+        GameObject origin = Ui.ARRig(new Vector3(0, 1.5f, 0), new Vector3(30, 0, 0));
         ARShowSceneManager m = Ui.Obj("ARShowSceneManager").AddComponent<ARShowSceneManager>();
         ViewerUi v = Viewer(m);
         m.sessionOrignPrefab = origin; m.aRParentPrefab = Ui.Obj("ARParent");
