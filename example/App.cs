@@ -178,7 +178,6 @@ public class App : IDisposable
         InputField f = go == null ? null : go.GetComponent<InputField>();
         if (f == null) { m_Out.WriteLine("no active input field " + name); return; }
         f.text = text;
-        f.onEndEdit.Invoke(text);
     }
 
     public void CameraAt(Vector3 pos)

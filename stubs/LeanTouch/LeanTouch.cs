@@ -12,11 +12,9 @@ namespace Lean.Touch
     public class LeanFinger
     {
         public int Index;
-        public Vector2 StartScreenPosition, LastScreenPosition, ScreenPosition;
-        public bool StartedOverGui, Down, Up;
-        public float Age;
+        public Vector2 LastScreenPosition, ScreenPosition;
+        public bool StartedOverGui;
         public Vector2 ScreenDelta { get { return ScreenPosition - LastScreenPosition; } }
-        public Ray GetRay(Camera camera = null) { return (camera ?? Camera.main).ScreenPointToRay(ScreenPosition); }
     }
 
     public class LeanTouch : MonoBehaviour
@@ -52,21 +50,18 @@ namespace Lean.Touch
                     if (t.phase == TouchPhase.Ended) continue;
                     f = new LeanFinger
                     {
-                        Index = t.fingerId, StartScreenPosition = t.position, LastScreenPosition = t.position, ScreenPosition = t.position,
-                        StartedOverGui = RaycastGui(t.position).Count > 0, Down = true
+                        Index = t.fingerId, LastScreenPosition = t.position, ScreenPosition = t.position,
+                        StartedOverGui = RaycastGui(t.position).Count > 0
                     };
                     Fingers.Add(f);
                     Raise(OnFingerDown, f);
                     Raise(OnFingerUpdate, f);
                     continue;
                 }
-                f.Down = false;
-                f.Age += Time.deltaTime;
                 f.LastScreenPosition = f.ScreenPosition;
                 f.ScreenPosition = t.position;
                 if (t.phase == TouchPhase.Ended)
                 {
-                    f.Up = true;
                     Fingers.Remove(f);
                     Raise(OnFingerUp, f);
                 }

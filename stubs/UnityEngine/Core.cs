@@ -10,8 +10,6 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    [AttributeUsage(AttributeTargets.Field)] public class SerializeField : Attribute { }
-    [AttributeUsage(AttributeTargets.Class)] public class RequireComponent : Attribute { public RequireComponent(Type t) { } }
 
     public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
     public enum Space { World, Self }
@@ -38,16 +36,8 @@ namespace UnityEngine
 
         public static Object Instantiate(Object original) { return Cloner.Clone(original); }
         public static T Instantiate<T>(T original) where T : Object { return (T)Cloner.Clone(original); }
-        public static T Instantiate<T>(T original, Transform parent) where T : Object
-        {
-            T clone = (T)Cloner.Clone(original);
-            GameObject go = clone is Component c ? c.gameObject : clone as GameObject;
-            if (go != null) go.transform.SetParent(parent, false);
-            return clone;
-        }
 
         public static void Destroy(Object obj) { Host.DestroyLater(obj); }
-        public static void Destroy(Object obj, float t) { Host.DestroyLater(obj); }
         public static void DestroyImmediate(Object obj) { Host.DestroyNow(obj); }
         public static void DontDestroyOnLoad(Object target)
         {
@@ -186,15 +176,6 @@ namespace UnityEngine
         public Component GetComponent(Type t) { return gameObject.GetComponent(t); }
         public T[] GetComponents<T>() { return gameObject.GetComponents<T>(); }
         public T GetComponentInChildren<T>() { return gameObject.GetComponentInChildren<T>(); }
-        public T GetComponentInParent<T>()
-        {
-            for (Transform t = transform; t != null; t = t.parent)
-            {
-                T c = t.gameObject.GetComponent<T>();
-                if (c != null) return c;
-            }
-            return default(T);
-        }
         public void SendMessage(string methodName, object value = null) { gameObject.SendMessage(methodName, value); }
     }
 
@@ -232,20 +213,15 @@ namespace UnityEngine
         internal float m_Seconds;
         public WaitForSeconds(float seconds) { m_Seconds = seconds; }
     }
-    public class WaitForEndOfFrame : YieldInstruction { }
 
     public class AsyncOperation : YieldInstruction
     {
         bool m_Done;
         public bool isDone { get { return m_Done; } }
-        public float progress { get { return m_Done ? 1f : 0f; } }
-        public bool allowSceneActivation = true;
-        public event Action<AsyncOperation> completed;
         internal void Complete()
         {
             if (m_Done) return;
             m_Done = true;
-            if (completed != null) completed(this);
         }
     }
 
@@ -255,22 +231,17 @@ namespace UnityEngine
 
         public Coroutine StartCoroutine(IEnumerator routine) { return Host.StartCoroutine(this, routine); }
         public void StopAllCoroutines() { Host.StopCoroutines(this); }
-        public void StopCoroutine(Coroutine c) { if (c != null) c.m_Done = true; }
         public void Invoke(string methodName, float time) { Host.s_Invokes.Add(new Host.Pending { owner = this, method = methodName, due = Time.time + time - 1e-4f }); }
         public void CancelInvoke() { Host.s_Invokes.RemoveAll(p => p.owner == (object)this); }
         public void CancelInvoke(string methodName) { Host.s_Invokes.RemoveAll(p => p.owner == (object)this && p.method == methodName); }
-        public bool IsInvoking(string methodName) { return Host.s_Invokes.Any(p => p.owner == (object)this && p.method == methodName); }
         public static void print(object message) { Debug.Log(message); }
     }
 
     public static class Time
     {
         public static float deltaTime { get { return Host.DeltaTime; } }
-        public static float unscaledDeltaTime { get { return Host.DeltaTime; } }
         public static float time { get; internal set; }
-        public static float realtimeSinceStartup { get { return time; } }
         public static int frameCount { get; internal set; }
-        public static float timeScale = 1f;
     }
 
     public static class Screen
@@ -295,10 +266,7 @@ namespace UnityEngine
             set { s_DataPath = value; PlayerPrefs.Reload(); }
         }
         public static string dataPath = Path.Combine(AppContext.BaseDirectory, "Assets");
-        public static string streamingAssetsPath { get { return Path.Combine(dataPath, "StreamingAssets"); } }
         public static int targetFrameRate = -1;
-        public static bool isPlaying { get { return true; } }
-        public static bool isEditor { get { return platform == RuntimePlatform.WindowsEditor || platform == RuntimePlatform.OSXEditor || platform == RuntimePlatform.LinuxEditor; } }
         static readonly HashSet<UserAuthorization> s_Granted = new HashSet<UserAuthorization>();
 
         public static AsyncOperation RequestUserAuthorization(UserAuthorization mode)
@@ -310,7 +278,6 @@ namespace UnityEngine
         }
         public static bool HasUserAuthorization(UserAuthorization mode) { return s_Granted.Contains(mode); }
         internal static void ResetAuthorization() { s_Granted.Clear(); }
-        public static void Quit() { Debug.Log("[Application] Quit"); }
 
         internal static void Log(string message, LogType type)
         {
@@ -321,7 +288,6 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) { Application.Log(message == null ? "Null" : message.ToString(), LogType.Log); }
-        public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
         public static void LogWarning(object message) { Application.Log(message == null ? "Null" : message.ToString(), LogType.Warning); }
         public static void LogError(object message) { Application.Log(message == null ? "Null" : message.ToString(), LogType.Error); }
         public static void LogException(Exception e) { Application.Log(e.GetType().Name + ": " + e.Message, LogType.Exception); }
@@ -358,11 +324,6 @@ namespace UnityEngine
         public static void SetString(string key, string value) { Values[key] = value; Save(); }
         public static string GetString(string key) { return GetString(key, ""); }
         public static string GetString(string key, string defaultValue) { return Values.TryGetValue(key, out string v) ? v : defaultValue; }
-        public static void SetInt(string key, int value) { SetString(key, value.ToString()); }
-        public static int GetInt(string key, int defaultValue = 0) { return int.TryParse(GetString(key, null), out int v) ? v : defaultValue; }
-        public static bool HasKey(string key) { return Values.ContainsKey(key); }
-        public static void DeleteKey(string key) { Values.Remove(key); Save(); }
-        public static void DeleteAll() { Values.Clear(); Save(); }
     }
 
     public static class JsonUtility

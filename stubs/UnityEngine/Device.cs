@@ -10,7 +10,6 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         public float fieldOfView = 60f;
-        public float nearClipPlane = 0.1f, farClipPlane = 1000f;
         public float aspect { get { return (float)Screen.width / Screen.height; } }
 
         public static Camera main
@@ -62,9 +61,8 @@ namespace UnityEngine
     {
         public Shader shader;
         public Texture mainTexture;
-        public Color color = Color.white;
         public Material(Shader shader) { this.shader = shader; name = shader == null ? "" : shader.name; }
-        public Material(Material source) { shader = source.shader; mainTexture = source.mainTexture; color = source.color; name = source.name; }
+        public Material(Material source) { shader = source.shader; mainTexture = source.mainTexture; name = source.name; }
     }
 
     public class Texture : Object
@@ -113,7 +111,6 @@ namespace UnityEngine
             get { return materials.Length > 0 ? materials[0] : null; }
             set { materials = new[] { value }; }
         }
-        public Material sharedMaterial { get { return material; } set { material = value; } }
         /// <summary>A unit cube around the object, scaled.</summary>
         public Bounds bounds
         {
@@ -125,7 +122,6 @@ namespace UnityEngine
         }
     }
     public class MeshRenderer : Renderer { }
-    public class SkinnedMeshRenderer : Renderer { }
 
     public class Collider : Component
     {
@@ -227,14 +223,12 @@ namespace UnityEngine
     {
         int m_PlayFrame = -1;
         public string deviceName;
-        public int requestedFPS;
         public WebCamTexture(string deviceName, int requestedWidth, int requestedHeight, int requestedFPS)
         {
-            this.deviceName = deviceName; width = requestedWidth; height = requestedHeight; this.requestedFPS = requestedFPS;
+            this.deviceName = deviceName; width = requestedWidth; height = requestedHeight;
             name = deviceName;
         }
         public static WebCamDevice[] devices { get { return Host.WebCams.ToArray(); } }
-        public bool isPlaying { get { return m_PlayFrame >= 0; } }
         public int videoRotationAngle { get { return 0; } }
         public bool didUpdateThisFrame { get { return m_PlayFrame >= 0 && Time.frameCount > m_PlayFrame; } }
         public void Play() { m_PlayFrame = Time.frameCount; Debug.Log("[WebCam] Play " + deviceName); }
@@ -247,7 +241,6 @@ namespace UnityEngine
     {
         public int fingerId;
         public Vector2 position;
-        public Vector2 deltaPosition;
         public TouchPhase phase;
     }
 
@@ -260,8 +253,6 @@ namespace UnityEngine
 
         /// <summary>Puts finger id down (or moves it) at a screen point, from the next frame on.</summary>
         public static void SetFinger(int id, Vector2 position) { s_Next[id] = position; }
-        /// <summary>Lifts finger id: the next frame ends it.</summary>
-        public static void ReleaseFinger(int id) { s_Next.Remove(id); }
         public static void ReleaseAll() { s_Next.Clear(); }
 
         internal static void Reset() { s_Next.Clear(); s_Prev.Clear(); s_Touches.Clear(); }
@@ -274,7 +265,7 @@ namespace UnityEngine
                 bool had = s_Prev.TryGetValue(kv.Key, out Vector2 last);
                 list.Add(new Touch
                 {
-                    fingerId = kv.Key, position = kv.Value, deltaPosition = had ? kv.Value - last : Vector2.zero,
+                    fingerId = kv.Key, position = kv.Value,
                     phase = !had ? TouchPhase.Began : kv.Value == last ? TouchPhase.Stationary : TouchPhase.Moved
                 });
             }
@@ -288,7 +279,5 @@ namespace UnityEngine
         public static int touchCount { get { return s_Touches.Count(t => t.phase != TouchPhase.Ended); } }
         public static Touch GetTouch(int index) { return s_Touches.Where(t => t.phase != TouchPhase.Ended).ElementAt(index); }
         internal static List<Touch> AllTouches { get { return s_Touches; } }
-        public static bool GetMouseButtonDown(int button) { return false; }
-        public static Vector3 mousePosition { get { return Vector3.zero; } }
     }
 }

@@ -336,17 +336,11 @@ namespace UnityEngine.SceneManagement
 {
     public enum LoadSceneMode { Single, Additive }
 
-    public struct Scene
-    {
-        public string name;
-    }
-
     public static class SceneManager
     {
         public static void LoadScene(string sceneName) { Host.RequestScene(sceneName); }
         public static void LoadScene(string sceneName, LoadSceneMode mode) { Host.RequestScene(sceneName); }
         public static AsyncOperation LoadSceneAsync(string sceneName) { return Host.RequestScene(sceneName); }
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) { return Host.RequestScene(sceneName); }
-        public static Scene GetActiveScene() { return new Scene { name = Host.CurrentScene }; }
     }
 }

@@ -30,7 +30,6 @@ namespace UnityEngine.Networking
 
     public class UnityWebRequestAsyncOperation : AsyncOperation
     {
-        public UnityWebRequest webRequest { get; internal set; }
     }
 
     public class UnityWebRequest : IDisposable
@@ -45,7 +44,6 @@ namespace UnityEngine.Networking
         public Result result { get; private set; }
         public string error { get; private set; }
         public long responseCode { get; private set; }
-        public bool isDone { get; private set; }
         public DownloadHandler downloadHandler = new DownloadHandler();
 
         public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
@@ -54,7 +52,7 @@ namespace UnityEngine.Networking
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
-            UnityWebRequestAsyncOperation op = new UnityWebRequestAsyncOperation { webRequest = this };
+            UnityWebRequestAsyncOperation op = new UnityWebRequestAsyncOperation();
             try
             {
                 HttpRequestMessage req = new HttpRequestMessage(new HttpMethod(method), url);
@@ -83,7 +81,6 @@ namespace UnityEngine.Networking
                 result = Result.ConnectionError; error = "Cannot resolve destination host";
             }
             Debug.Log("[http] " + method + " " + url + " -> " + (result == Result.Success ? responseCode.ToString() : error));
-            isDone = true;
             op.Complete();
             return op;
         }

@@ -10,7 +10,6 @@ using UnityEngine.EventSystems;
 namespace UnityEngine.Events
 {
     public delegate void UnityAction();
-    public delegate void UnityAction<T0>(T0 arg0);
 
     public abstract class UnityEventBase
     {
@@ -37,7 +36,6 @@ namespace UnityEngine.Events
             try { a(); }
             catch (Exception e) { Debug.LogException(e); }
         }
-        public int GetPersistentEventCount() { return m_Persistent.Count; }
     }
 
     public class UnityEvent : UnityEventBase
@@ -53,18 +51,6 @@ namespace UnityEngine.Events
         }
     }
 
-    public class UnityEvent<T0> : UnityEventBase
-    {
-        readonly List<UnityAction<T0>> m_Calls = new List<UnityAction<T0>>();
-        public void AddListener(UnityAction<T0> call) { m_Calls.Add(call); }
-        public void RemoveListener(UnityAction<T0> call) { m_Calls.Remove(call); }
-        public void RemoveAllListeners() { m_Calls.Clear(); }
-        public void Invoke(T0 arg)
-        {
-            InvokePersistent();
-            foreach (UnityAction<T0> call in m_Calls.ToList()) Safe(() => call(arg));
-        }
-    }
 }
 
 namespace UnityEngine.EventSystems
@@ -82,14 +68,12 @@ namespace UnityEngine.EventSystems
         public Vector2 position;
         public Vector2 delta;
         public Vector2 pressPosition;
-        public GameObject pointerPress;
         public bool dragging;
     }
 
     public struct RaycastResult
     {
         public GameObject gameObject;
-        public float distance;
         public Vector2 screenPosition;
         public int depth;
     }
@@ -171,7 +155,6 @@ namespace UnityEngine.UI
 {
     public class Graphic : UIBehaviour
     {
-        public Color color = Color.white;
         public bool raycastTarget = true;
         public RectTransform rectTransform { get { return transform as RectTransform; } }
     }
@@ -180,12 +163,10 @@ namespace UnityEngine.UI
     public class Text : MaskableGraphic
     {
         public string text = "";
-        public int fontSize = 14;
     }
 
     public class Image : MaskableGraphic
     {
-        public float fillAmount = 1f;
     }
 
     public class RawImage : MaskableGraphic
@@ -193,10 +174,7 @@ namespace UnityEngine.UI
         public Texture texture;
     }
 
-    public class Selectable : UIBehaviour
-    {
-        public bool interactable = true;
-    }
+    public class Selectable : UIBehaviour { }
 
     public class Button : Selectable
     {
@@ -204,28 +182,17 @@ namespace UnityEngine.UI
         public ButtonClickedEvent onClick = new ButtonClickedEvent();
     }
 
-    public class Toggle : Selectable
-    {
-        public class ToggleEvent : Events.UnityEvent<bool> { }
-        public bool isOn;
-        public ToggleEvent onValueChanged = new ToggleEvent();
-    }
-
     public class InputField : Selectable
     {
-        public class SubmitEvent : Events.UnityEvent<string> { }
         public string text = "";
-        public SubmitEvent onEndEdit = new SubmitEvent();
     }
 
     /// <summary>Drags its content with a touch that begins on it (horizontally and/or vertically).</summary>
     public class ScrollRect : UIBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler
     {
         public RectTransform content;
-        public RectTransform viewport;
         public bool horizontal = true;
         public bool vertical = true;
-        public Vector2 velocity;
 
         public void OnBeginDrag(PointerEventData eventData) { }
         public void OnDrag(PointerEventData eventData)
@@ -234,27 +201,21 @@ namespace UnityEngine.UI
             Vector2 d = eventData.delta;
             content.anchoredPosition += new Vector2(horizontal ? d.x : 0, vertical ? d.y : 0);
         }
-        public void OnEndDrag(PointerEventData eventData) { velocity = Vector2.zero; }
+        public void OnEndDrag(PointerEventData eventData) { }
     }
 
     public abstract class LayoutGroup : UIBehaviour
     {
-        public RectOffset padding = new RectOffset();
         internal virtual void Layout() { }
     }
 
-    public class RectOffset
-    {
-        public int left, right, top, bottom;
-    }
-
-    /// <summary>Lines up the active children side by side: first child's left edge at padding.left.</summary>
+    /// <summary>Lines up the active children side by side from the left edge.</summary>
     public class HorizontalLayoutGroup : LayoutGroup
     {
         public float spacing;
         internal override void Layout()
         {
-            float x = padding.left;
+            float x = 0;
             foreach (Transform t in transform)
             {
                 if (!t.gameObject.activeSelf || !(t is RectTransform rt)) continue;
@@ -278,7 +239,7 @@ namespace UnityEngine.UI
             {
                 if (!t.gameObject.activeSelf || !(t is RectTransform rt)) continue;
                 rt.sizeDelta = cellSize;
-                rt.localPosition = new Vector3(padding.left + (i % cols) * (cellSize.x + spacing.x) + cellSize.x / 2, -(padding.top + (i / cols) * (cellSize.y + spacing.y) + cellSize.y / 2), 0);
+                rt.localPosition = new Vector3((i % cols) * (cellSize.x + spacing.x) + cellSize.x / 2, -((i / cols) * (cellSize.y + spacing.y) + cellSize.y / 2), 0);
                 i++;
             }
         }
@@ -308,6 +269,5 @@ namespace UnityEngine
             localPoint = rect == null ? screenPoint : (Vector2)rect.InverseTransformPoint(screenPoint);
             return true;
         }
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint) { return rect.ScreenRect().Contains(screenPoint); }
     }
 }
