@@ -75,7 +75,6 @@ namespace UnityEngine
 
     public class Texture2D : Texture
     {
-        bool m_Read;
         public Texture2D(int width, int height) { this.width = width; this.height = height; }
         public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height) { }
 
@@ -90,7 +89,6 @@ namespace UnityEngine
         public void ReadPixels(Rect source, int destX, int destY)
         {
             if (source.width > Screen.width || source.height > Screen.height) throw new ArgumentException("Trying to read pixel out of bounds");
-            m_Read = true;
         }
         public void Apply() { }
         public byte[] EncodeToPNG()
