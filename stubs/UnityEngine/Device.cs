@@ -90,7 +90,7 @@ namespace UnityEngine
         {
             if (source.width > Screen.width || source.height > Screen.height) throw new ArgumentException("Trying to read pixel out of bounds");
         }
-        public void Apply() { }
+        public void Apply() { } // no GPU here: nothing to upload
         public byte[] EncodeToPNG()
         {
             if (width <= 0 || height <= 0) return null;
