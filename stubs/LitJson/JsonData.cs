@@ -34,7 +34,6 @@ public class JsonData : IEnumerable
     public bool IsDouble => type == JsonType.Double;
     public bool IsBoolean => type == JsonType.Boolean;
     public bool IsArray => type == JsonType.Array;
-    public bool IsObject => type == JsonType.Object;
 
     public JsonType GetJsonType() => type;
 

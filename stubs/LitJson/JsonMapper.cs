@@ -24,7 +24,7 @@ public static class JsonMapper
         return new Parser(json).Document();
     }
 
-    /// <summary>Maps JSON onto T: public fields / settable properties, lists, arrays, string-keyed dictionaries.</summary>
+    /// <summary>Maps JSON onto T: public fields of classes and lists of them.</summary>
     public static T ToObject<T>(string json)
     {
         return (T)ToType(ToObject(json), typeof(T));
@@ -33,116 +33,69 @@ public static class JsonMapper
     public static string ToJson(object obj)
     {
         StringBuilder sb = new StringBuilder();
-        Write(obj, sb, 0);
+        Write(obj, sb);
         return sb.ToString();
     }
 
-    // ---- JsonData -> typed object ----
+    // ---- JsonData -> typed object: public fields of classes, lists, strings, numbers, bools ----
     static object ToType(JsonData d, Type t)
     {
-        if (t == typeof(JsonData) || t == typeof(object)) return d;
-        Type under = Nullable.GetUnderlyingType(t);
-        if (d == null || d.GetJsonType() == JsonType.None)
-            return t.IsValueType && under == null ? Activator.CreateInstance(t) : null;
-        if (under != null) t = under;
+        if (t == typeof(JsonData)) return d;
+        if (d == null || d.GetJsonType() == JsonType.None) return t.IsValueType ? Activator.CreateInstance(t) : null;
         JsonType jt = d.GetJsonType();
-        bool container = jt == JsonType.Object || jt == JsonType.Array;
-
-        if (t.IsEnum && !container)
-            return jt == JsonType.String ? Enum.Parse(t, (string)d) : Enum.ToObject(t, (long)d);
-        if (t == typeof(string) && !container) return d.ToString();
-        if ((t.IsPrimitive || t == typeof(decimal)) && !container)
+        if (t == typeof(string)) return d.ToString();
+        if (t.IsPrimitive)
         {
-            object v;
-            if (jt == JsonType.Int) v = (int)d;
-            else if (jt == JsonType.Long) v = (long)d;
-            else if (jt == JsonType.Double) v = (double)d;
-            else if (jt == JsonType.Boolean) v = (bool)d;
-            else v = (string)d;
+            object v = jt == JsonType.Int ? (int)d : jt == JsonType.Long ? (long)d : jt == JsonType.Double ? (double)d : jt == JsonType.Boolean ? (object)(bool)d : (string)d;
             return Convert.ChangeType(v, t, Inv);
         }
-        if (jt == JsonType.Array)
+        if (jt == JsonType.Array && typeof(IList).IsAssignableFrom(t))
         {
-            if (t.IsArray)
-            {
-                Type et = t.GetElementType();
-                Array a = Array.CreateInstance(et, d.Count);
-                for (int i = 0; i < d.Count; i++) a.SetValue(ToType(d[i], et), i);
-                return a;
-            }
-            if (typeof(IList).IsAssignableFrom(t))
-            {
-                IList l = (IList)Activator.CreateInstance(t);
-                Type et = t.IsGenericType ? t.GetGenericArguments()[0] : typeof(object);
-                foreach (JsonData item in d) l.Add(ToType(item, et));
-                return l;
-            }
+            IList l = (IList)Activator.CreateInstance(t);
+            Type et = t.IsGenericType ? t.GetGenericArguments()[0] : typeof(object);
+            foreach (JsonData item in d) l.Add(ToType(item, et));
+            return l;
         }
-        if (jt != JsonType.Object || t.IsPrimitive || t.IsEnum)
-            throw new JsonException("Can't map JSON " + jt + " to " + t.FullName);
+        if (jt != JsonType.Object) throw new JsonException("Can't map JSON " + jt + " to " + t.FullName);
 
         object o = Activator.CreateInstance(t);
-        IDictionary dic = o as IDictionary;
-        if (dic != null)
-        {
-            Type vt = t.IsGenericType ? t.GetGenericArguments()[1] : typeof(object);
-            foreach (string k in d.Keys) dic[k] = ToType(d[k], vt);
-            return o;
-        }
         foreach (string k in d.Keys)
         {
             FieldInfo f = t.GetField(k, Members);
-            if (f != null && !f.IsInitOnly)
-            {
-                f.SetValue(o, ToType(d[k], f.FieldType));
-                continue;
-            }
-            PropertyInfo p = t.GetProperty(k, Members);
-            if (p != null && p.GetSetMethod() != null && p.GetIndexParameters().Length == 0)
-                p.SetValue(o, ToType(d[k], p.PropertyType));
+            if (f != null) f.SetValue(o, ToType(d[k], f.FieldType));
         }
         return o;
     }
 
-    // ---- object -> JSON text ----
-    static void Write(object v, StringBuilder sb, int depth)
+    // ---- object -> JSON text: JsonData, strings, numbers, bools, lists, public fields of objects ----
+    static void Write(object v, StringBuilder sb)
     {
-        if (depth > 100) throw new JsonException("ToJson: nesting too deep (reference cycle?)");
         if (v == null) { sb.Append("null"); return; }
         if (v is JsonData) { ((JsonData)v).WriteTo(sb); return; }
         if (v is string) { WriteString((string)v, sb); return; }
         if (v is bool) { sb.Append((bool)v ? "true" : "false"); return; }
         if (v is double || v is float) { WriteReal(((IFormattable)v).ToString("R", Inv), sb); return; }
-        if (v is char) { WriteString(v.ToString(), sb); return; }
-        if (v is Enum) { sb.Append(Convert.ToString(Convert.ChangeType(v, Enum.GetUnderlyingType(v.GetType())), Inv)); return; }
-        if (v is decimal || v.GetType().IsPrimitive) { sb.Append(Convert.ToString(v, Inv)); return; }
+        if (v.GetType().IsPrimitive) { sb.Append(Convert.ToString(v, Inv)); return; }
 
         bool first = true;
-        if (v is IEnumerable && !(v is IDictionary))
+        if (v is IEnumerable)
         {
             sb.Append('[');
-            foreach (object item in (IEnumerable)v) Member(null, item, sb, depth, ref first);
+            foreach (object item in (IEnumerable)v) Member(null, item, sb, ref first);
             sb.Append(']');
             return;
         }
         sb.Append('{');
-        if (v is IDictionary)
-            foreach (DictionaryEntry e in (IDictionary)v) Member(Convert.ToString(e.Key, Inv), e.Value, sb, depth, ref first);
-        else
-        {
-            foreach (FieldInfo f in v.GetType().GetFields(Members)) Member(f.Name, f.GetValue(v), sb, depth, ref first);
-            foreach (PropertyInfo p in v.GetType().GetProperties(Members))
-                if (p.GetGetMethod() != null && p.GetIndexParameters().Length == 0) Member(p.Name, p.GetValue(v), sb, depth, ref first);
-        }
+        foreach (FieldInfo f in v.GetType().GetFields(Members)) Member(f.Name, f.GetValue(v), sb, ref first);
         sb.Append('}');
     }
 
-    static void Member(string name, object value, StringBuilder sb, int depth, ref bool first)
+    static void Member(string name, object value, StringBuilder sb, ref bool first)
     {
         if (!first) sb.Append(',');
         first = false;
         if (name != null) { WriteString(name, sb); sb.Append(':'); }
-        Write(value, sb, depth + 1);
+        Write(value, sb);
     }
 
     /// <summary>Invariant round-trip text ("R"); integral values get ".0" so they read back as doubles.</summary>
@@ -178,7 +131,7 @@ public static class JsonMapper
         public JsonData Document()
         {
             if (s.Length > 0 && s[0] == '\uFEFF') i = 1;
-            JsonData v = Value(0);
+            JsonData v = Value();
             Ws();
             if (i < s.Length) throw Err("Unexpected text after the JSON value");
             return v;
@@ -195,9 +148,8 @@ public static class JsonMapper
             return s[i];
         }
 
-        JsonData Value(int depth)
+        JsonData Value()
         {
-            if (depth > 512) throw Err("JSON nested too deep");
             char c = Peek();
             if (c == '{')
             {
@@ -211,7 +163,7 @@ public static class JsonMapper
                     string k = Str();
                     if (Peek() != ':') throw Err("Expected ':'");
                     i++;
-                    o[k] = Value(depth + 1);
+                    o[k] = Value();
                     c = Peek();
                     i++;
                     if (c == '}') return o;
@@ -226,7 +178,7 @@ public static class JsonMapper
                 if (Peek() == ']') { i++; return a; }
                 while (true)
                 {
-                    a.Add(Value(depth + 1));
+                    a.Add(Value());
                     c = Peek();
                     i++;
                     if (c == ']') return a;
