@@ -148,12 +148,6 @@ public class App : IDisposable
 
     static float F(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
 
-    /// <summary>An active object by name or path.</summary>
-    public static GameObject Find(string name)
-    {
-        return GameObject.Find(name);
-    }
-
     public void Send(string method, string param)
     {
         GameObject mg = GameObject.Find("MG");
@@ -164,7 +158,7 @@ public class App : IDisposable
 
     public void Click(string name)
     {
-        GameObject go = Find(name);
+        GameObject go = GameObject.Find(name);
         Button b = go == null ? null : go.GetComponent<Button>();
         if (b == null) { m_Out.WriteLine("no active button " + name); return; }
         m_Out.WriteLine("click " + name);
@@ -174,7 +168,7 @@ public class App : IDisposable
 
     public void Type(string name, string text)
     {
-        GameObject go = Find(name);
+        GameObject go = GameObject.Find(name);
         InputField f = go == null ? null : go.GetComponent<InputField>();
         if (f == null) { m_Out.WriteLine("no active input field " + name); return; }
         f.text = text;
@@ -261,7 +255,7 @@ public class App : IDisposable
     // ------------------------------------------------------------------ looking
     public void Where(string name)
     {
-        GameObject go = Find(name);
+        GameObject go = GameObject.Find(name);
         if (go == null) { m_Out.WriteLine("no active object " + name); return; }
         if (go.transform is RectTransform rt)
         {
@@ -279,7 +273,7 @@ public class App : IDisposable
             foreach (GameObject root in Host.Roots) Node(sb, root.transform, 0);
         else
         {
-            GameObject go = Find(name);
+            GameObject go = GameObject.Find(name);
             if (go == null) return "no active object " + name + "\n";
             Node(sb, go.transform, 0);
         }
