@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -102,8 +103,9 @@ public class OtherTests
             Assert.Equal(102.64f, quad.localScale.x, 2);
             Assert.Equal(57.74f, quad.localScale.z, 2);
             Assert.Equal("Back Camera", Harness.Find("CamShot").GetComponent<CamShot>().Texture().deviceName);
-            h.Run("click ChangeCam");
+            h.Run("click ChangeCam", "wait 1");
             Assert.Equal("Front Camera", Harness.Find("CamShot").GetComponent<CamShot>().Texture().deviceName);
+            Assert.Single(T("Main Camera").Cast<Transform>(), t => t.name == "Quad");
             Assert.Contains("[WebCam] Stop Back Camera", h.App.Logs);
         }
     }

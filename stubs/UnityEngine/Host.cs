@@ -129,8 +129,12 @@ namespace UnityEngine
                 if (mb.m_Started && Alive(mb)) Call(mb, "LateUpdate");
             UI.LayoutRebuilder.LayoutAll();
 
-            foreach (Object o in s_ToDestroy.ToList()) DestroyNow(o);
-            s_ToDestroy.Clear();
+            while (s_ToDestroy.Count > 0)
+            {
+                Object o = s_ToDestroy[0];
+                s_ToDestroy.RemoveAt(0);
+                DestroyNow(o);
+            }
 
             if (s_PendingScene != null)
             {
