@@ -57,6 +57,23 @@ public class ViewerTests
     }
 
     [Fact]
+    public void ARViewerGuideOpensWithTheConfiguredImageAndCloses()
+    {
+        using (Harness h = new Harness())
+        {
+            h.Run("send Init 49222", "send LoadARScene", "wait 1");
+            Assert.False(Active("GuidePanel"));
+            h.Run("click Show", "wait 1");
+            ARBoxGudieUI guide = Harness.Find("ARShowSceneManager").GetComponent<ARBoxGudieUI>();
+            Assert.True(guide.GuidePanel.activeSelf);
+            Assert.Equal(new Vector2(600, 600 * 1334f / 750), guide.GuideGridLayoutGroup.cellSize);
+            Assert.Equal(new[] { 750, 1334 }, new[] { guide.GuideImage.texture.width, guide.GuideImage.texture.height });
+            h.Run("click Close");
+            Assert.False(guide.GuidePanel.activeSelf);
+        }
+    }
+
+    [Fact]
     public void ARViewerPlacesTheModelWhereTheFirstTapHitsTheFloor()
     {
         using (Harness h = new Harness())
@@ -67,7 +84,6 @@ public class ViewerTests
             Assert.Equal(3, Harness.Find("Content").transform.childCount);
             Assert.False(parent.activeSelf);
             Assert.True(Active("arTipInfo"));
-            Assert.Equal(new Vector2(600, 1067.2f), mgr.GetComponent<ARBoxGudieUI>().GuideGridLayoutGroup.cellSize);
             h.Run("tap 540 960");
             Assert.True(parent.activeSelf);
             Assert.False(Active("arTipInfo"));

@@ -60,5 +60,7 @@ public static partial class Scenes
         g.GuidePanel = Ui.Panel("GuidePanel", v.canvas, 540, 960, 1080, 1920, false);
         g.GuideGridLayoutGroup = Ui.Rect("GuideGrid", g.GuidePanel.transform, 240, 1500, 600, 600).AddComponent<GridLayoutGroup>();
         g.GuideImage = Ui.Rect("GuideImage", g.GuideGridLayoutGroup.transform, 540, 1200, 600, 600).AddComponent<RawImage>();
+        Ui.Button("Show", v.root.transform, 760, 1820, g.Show);
+        Ui.Button("Close", g.GuidePanel.transform, 540, 460, g.Close);
     }
 }
