@@ -144,14 +144,14 @@ public class OtherTests
             Text text = Harness.Find("lb_text").GetComponent<Text>();
             Assert.Equal("Please create json first", text.text);
             h.Run("click CreateStringJson", "click LoadFromJson");
-            Assert.True(File.Exists(Path.Combine(h.Data, "Assets/3rd/LitJson/Example/CreateJson/example.json")));
+            Assert.True(File.Exists(Path.Combine(h.Data, "Assets/LitJson/Example/CreateJson/example.json")));
             Assert.Contains("int value is :2222;", text.text);
             Assert.Contains("the list count is 4List[0] is this is list\tList[1] is Monday", text.text);
             Assert.Contains("Tursday is :two\n", text.text);
             h.Run("click CreateJsonByClass", "click LoadJsonFromClass");
             Assert.Equal("{\"str\":\"str\",\"int_num\":2222,\"m_list\":[1,2,3,4]}",
-                File.ReadAllText(Path.Combine(h.Data, "Assets/3rd/LitJson/Example/CreateJson/class.json")).Trim());
-            Assert.Equal("class  is CreateJson+json_class", text.text);
+                File.ReadAllText(Path.Combine(h.Data, "Assets/LitJson/Example/CreateJson/class.json")).Trim());
+            Assert.Equal("class  is {\"str\":\"str\",\"int_num\":2222,\"m_list\":[1,2,3,4]}", text.text);
         }
     }
 
@@ -167,16 +167,26 @@ public class OtherTests
         list.Add(new JSONObject(2));
         o.AddField("list", list);
         o.AddField("dict", new JSONObject(new Dictionary<string, string> { { "a", "one" }, { "b", "two" } }));
+        o.AddField("digits", "2222");
+        list.AddField("true");
 
         JSONObject back = new JSONObject(o.ToString());
         Assert.Equal("text", back["s"].str);
         Assert.Equal(7L, back["i"].l);
         Assert.Equal(1.5, back["d"].n);
-        Assert.Equal(2, back["list"].list.Count);
+        Assert.Equal(3, back["list"].list.Count);
         Assert.Equal("Monday", back["list"][0].str);
         Assert.Equal(2L, back["list"][1].l);
         Assert.Equal(new[] { "a", "b" }, back["dict"].keys.ToArray());
         Assert.Equal("two", back["dict"].ToDictionary()["b"].str);
+        Assert.Equal("2222", back["digits"].str);
+        Assert.Equal("true", back["list"][2].str);
+
+        JSONObject copy = back.Copy();
+        copy.AddField("s", "changed");
+        copy["list"].Add(new JSONObject(3));
+        Assert.Equal("text", back["s"].str);
+        Assert.Equal(3, back["list"].list.Count);
     }
 
     [Fact]

@@ -73,7 +73,7 @@ public static partial class Scenes
 
     static void JsonScene()
     {
-        Directory.CreateDirectory(Application.dataPath + "/3rd/LitJson/Example/CreateJson");
+        Directory.CreateDirectory(Application.dataPath + "/LitJson/Example/CreateJson"); // the folder that holds the script
         Transform canvas = Ui.Canvas().transform;
         Ui.Label("lb_text", canvas, 540, 1200, "", 1000, 800);
         CreateJson mgr = Ui.Obj("CreateJson").AddComponent<CreateJson>();

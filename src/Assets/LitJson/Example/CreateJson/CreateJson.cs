@@ -20,8 +20,8 @@ public class CreateJson : MonoBehaviour
     }
 
 	void Awake () {
-        json_path = Application.dataPath + "/3rd/LitJson/Example/CreateJson/example.json";
-        class_json_path = Application.dataPath + "/3rd/LitJson/Example/CreateJson/class.json";
+        json_path = Application.dataPath + "/LitJson/Example/CreateJson/example.json";
+        class_json_path = Application.dataPath + "/LitJson/Example/CreateJson/class.json";
         m_text = GameObject.Find("lb_text").GetComponent<Text>();
     }
 
@@ -131,7 +131,7 @@ public class CreateJson : MonoBehaviour
             return;
         }
         json_class _object = JsonUtility.FromJson<json_class>(LoadFile(class_json_path));
-        m_text.text = "class  is " + _object.ToString();
+        m_text.text = "class  is " + JsonUtility.ToJson(_object);
     }
 
     public int SaveFile(string file_name, string content)

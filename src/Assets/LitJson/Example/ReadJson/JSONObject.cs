@@ -479,7 +479,7 @@ public class JSONObject
     /// <param name="val"></param>
     public void AddField(string val)
     {
-        Add(new JSONObject(val));
+        Add(StringJson(val));
     }
     /// <summary>
     /// 组合一个Object的API
@@ -547,7 +547,7 @@ public class JSONObject
     /// <param name="val"></param>
     public void AddField(string name, string val)
     {
-        AddField(name, new JSONObject(val));
+        AddField(name, StringJson(val));
     }
     /// <summary>
     /// 向Object添加Json
@@ -642,6 +642,6 @@ public class JSONObject
     {
         if (null == jsonData)
             return null;
-        return new JSONObject(jsonData);
+        return new JSONObject(print());
     }
 }
