@@ -118,6 +118,7 @@ public class OtherTests
             h.Run("scene CameraScene");
             Assert.NotNull(Harness.Find("CamShot").GetComponent<CameraInMobile>());
             Assert.Equal(888.89f, T("Main Camera/Quad").localPosition.z, 1);
+            Assert.Equal(57.74f, T("Main Camera/Quad").localScale.z, 2);
             h.Run("click ChangeCam", "wait 1");
             Assert.Equal(-102.64f, T("Main Camera/Quad").localScale.x, 2);
         }

@@ -216,19 +216,23 @@ namespace UnityEngine
         public WebCamDevice(string name, bool isFrontFacing) { this.name = name; this.isFrontFacing = isFrontFacing; }
     }
 
-    /// <summary>A phone camera as a texture: once playing, a frame arrives on the next frame.</summary>
+    /// <summary>A phone camera as a texture: once playing, it takes a few frames to open, then a frame arrives
+    /// every frame. Until the first one its size is Unity's 16 x 16 placeholder; the frames have the requested size.</summary>
     public class WebCamTexture : Texture
     {
-        int m_PlayFrame = -1;
+        const int OpenFrames = 3;
+        int m_PlayFrame = -1, m_Width, m_Height;
         public string deviceName;
         public WebCamTexture(string deviceName, int requestedWidth, int requestedHeight, int requestedFPS)
         {
-            this.deviceName = deviceName; width = requestedWidth; height = requestedHeight;
+            this.deviceName = deviceName; m_Width = requestedWidth; m_Height = requestedHeight;
             name = deviceName;
         }
+        public override int width { get { return didUpdateThisFrame ? m_Width : 16; } }
+        public override int height { get { return didUpdateThisFrame ? m_Height : 16; } }
         public static WebCamDevice[] devices { get { return Host.WebCams.ToArray(); } }
         public int videoRotationAngle { get { return 0; } }
-        public bool didUpdateThisFrame { get { return m_PlayFrame >= 0 && Time.frameCount > m_PlayFrame; } }
+        public bool didUpdateThisFrame { get { return m_PlayFrame >= 0 && Time.frameCount >= m_PlayFrame + OpenFrames; } }
         public void Play() { m_PlayFrame = Time.frameCount; Debug.Log("[WebCam] Play " + deviceName); }
         public void Stop() { m_PlayFrame = -1; Debug.Log("[WebCam] Stop " + deviceName); }
     }

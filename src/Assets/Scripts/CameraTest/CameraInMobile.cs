@@ -34,6 +34,7 @@ public class CameraInMobile : MonoBehaviour
     {
         if (null != m_PanelTrans)
         {
+            UnityEngine.Object.DestroyImmediate(m_Render.material);
             UnityEngine.Object.DestroyImmediate(m_PanelTrans.gameObject);
         }
 
@@ -122,6 +123,11 @@ public class CameraInMobile : MonoBehaviour
         {
             yield break;
         }
+        //第一帧到来之前宽高是16x16的占位值
+        while (m_WebCam.width <= 16)
+        {
+            yield return null;
+        }
 
         m_TextureWidth = m_WebCam.width;
         m_TextureHeight = m_WebCam.height;
@@ -197,6 +203,7 @@ public class CameraInMobile : MonoBehaviour
             return;
         }
         m_WebCam.Stop();
+        Destroy(m_WebCam);
         m_WebCam = null;
     }
 }

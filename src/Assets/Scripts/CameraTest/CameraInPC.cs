@@ -51,6 +51,7 @@ public class CameraInPC : MonoBehaviour {
     {
         if( null != m_PanelTrans )
         {
+            Destroy(m_Render.material);
             Destroy(m_PanelTrans.gameObject);
         }
 
@@ -93,6 +94,11 @@ public class CameraInPC : MonoBehaviour {
         if (null == m_WebCam)
         {
             yield break;
+        }
+        //第一帧到来之前宽高是16x16的占位值
+        while (m_WebCam.width <= 16)
+        {
+            yield return null;
         }
 
         m_TextureWidth = m_WebCam.width;
@@ -152,6 +158,7 @@ public class CameraInPC : MonoBehaviour {
             return;
         }
         m_WebCam.Stop();
+        Destroy(m_WebCam);
         m_WebCam = null;
     }
 }
