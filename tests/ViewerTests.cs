@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using LitJson;
 using UnityEngine;
+using UnityEngine.AddressableAssets;
 using UnityEngine.UI;
 using UnityEngine.XR.ARFoundation;
 using Xunit;
@@ -36,8 +37,10 @@ public class ViewerTests
         {
             Assert.Equal(3, Harness.Find("Content").transform.childCount);
             Assert.True(Active("Doll_Rabbit(Clone)"));
+            int rabbits = Addressables.Held("Doll_Rabbit");
             h.Run("click ModelItem_2", "click ChangeModel");
             Assert.False(Active("Doll_Rabbit(Clone)"));
+            Assert.Equal(rabbits - 1, Addressables.Held("Doll_Rabbit"));
             Transform model = Harness.Find("Doll_Cat(Clone)").transform;
             h.Run("drag 100 1000 400 1000");
             Assert.Equal(260, model.localEulerAngles.y, 1);
@@ -90,7 +93,9 @@ public class ViewerTests
             Assert.Equal(2.598f, parent.transform.position.z, 2);
             Assert.Equal(0, parent.transform.position.y, 3);
             Assert.False(Harness.Find("AR Session Origin").GetComponent<ARPlaneManager>().trackablesActive);
+            int rabbits = Addressables.Held("Doll_Rabbit");
             h.Run("drag 700 150 300 150", "click ChangeModel", "tap 200 600");
+            Assert.Equal(rabbits - 1, Addressables.Held("Doll_Rabbit"));
             Transform model = parent.transform.GetChild(0);
             Assert.Equal("Doll_Cat(Clone)", model.name);
             Assert.Equal(2.598f, parent.transform.position.z, 2);

@@ -1,6 +1,7 @@
 // Stand-in for the Addressables package: LoadAssetAsync completes on a later frame, Succeeded with a
 // blank placeholder named after the key (a GameObject with a renderer and a box collider, or a
-// Material) when the key is in the catalog file addressables.json, Failed otherwise.
+// Material) when the key is in the catalog file addressables.json, Failed otherwise. Each handle holds its
+// key until Release; the last release unloads the asset.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -18,6 +19,7 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         public TObject Result { get; private set; }
         public string DebugName { get; internal set; }
         public Exception OperationException { get; private set; }
+        internal bool m_Released;
         public bool IsDone { get { return Status != AsyncOperationStatus.None; } }
 
         /// <summary>Also fires for a handler added after completion.</summary>
@@ -60,6 +62,10 @@ namespace UnityEngine.AddressableAssets
     {
         static HashSet<string> s_Catalog;
         static readonly Dictionary<string, Object> s_Assets = new Dictionary<string, Object>();
+        static readonly Dictionary<string, int> s_Held = new Dictionary<string, int>();
+
+        /// <summary>How many handles of key are not released yet.</summary>
+        public static int Held(object key) { return s_Held.TryGetValue(key.ToString(), out int n) ? n : 0; }
 
         static HashSet<string> Catalog
         {
@@ -78,12 +84,24 @@ namespace UnityEngine.AddressableAssets
         {
             string k = key == null ? "" : key.ToString();
             AsyncOperationHandle<TObject> handle = new AsyncOperationHandle<TObject> { DebugName = k };
+            s_Held[k] = Held(k) + 1;
             Host.NextFrame(() =>
             {
                 if (!Catalog.Contains(k)) { handle.Complete(default(TObject), new InvalidKeyException(k, typeof(TObject))); return; }
                 handle.Complete((TObject)(object)Asset(k, typeof(TObject)), null);
             });
             return handle;
+        }
+
+        /// <summary>Drops the handle's hold on its key; when none is left the asset is unloaded.</summary>
+        public static void Release<TObject>(AsyncOperationHandle<TObject> handle)
+        {
+            if (handle == null || handle.m_Released) throw new Exception("Attempting to use an invalid operation handle");
+            handle.m_Released = true;
+            string k = handle.DebugName;
+            if ((s_Held[k] -= 1) > 0) return;
+            s_Held.Remove(k);
+            s_Assets.Remove(typeof(TObject).Name + ":" + k);
         }
 
         static Object Asset(string key, Type type)

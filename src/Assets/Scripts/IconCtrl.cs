@@ -48,7 +48,7 @@ public class IconCtrl : MonoBehaviour
 
     public IEnumerator RequestIcon()
     {
-        UnityWebRequest iconRequest = UnityWebRequest.Get(IconUrl);
+        using UnityWebRequest iconRequest = UnityWebRequest.Get(IconUrl);
         iconRequest.timeout = 5;  // 下载请求最长时间 5秒
         yield return iconRequest.SendWebRequest();
 
@@ -110,7 +110,7 @@ public class IconCtrl : MonoBehaviour
 
         try
         {
-            FileStream fs = File.Create(save_path);
+            using FileStream fs = File.Create(save_path);
             fs.Write(bytes, 0, bytes.Length);
             fs.Close();
         }

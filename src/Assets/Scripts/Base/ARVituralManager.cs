@@ -28,6 +28,7 @@ public class ARVituralManager : MonoBehaviour
     private ScrollViewCustom svc;
 
     private GameObject modelPrefab;
+    private AsyncOperationHandle<GameObject> modelHandle;
 
     public static string ShowModelName;
     private string modelName;
@@ -116,11 +117,16 @@ public class ARVituralManager : MonoBehaviour
         TraceLog.Instance.Log($"[ARVitualScene] LoadModel name {name}", LogLevel.Trace);
         loadingPrefab.SetActive(true);
 
-        Addressables.LoadAssetAsync<GameObject>(name).Completed += OnLoadDone;
+        modelHandle = Addressables.LoadAssetAsync<GameObject>(name);
+        modelHandle.Completed += OnLoadDone;
     }
 
     void OnLoadDone(AsyncOperationHandle<GameObject> obj)
     {
+        if (!obj.Equals(modelHandle))
+        {
+            return; // 已切换到其他模型
+        }
         if (obj.Status == AsyncOperationStatus.Succeeded)
         {
             GameObject prefab = obj.Result;
@@ -157,6 +163,10 @@ public class ARVituralManager : MonoBehaviour
         }
 
         changeBtn.SetActive(false);
+        if (curSelectIndex >= aRModels.Count)
+        {
+            return;
+        }
         string mName = aRModels[curSelectIndex].fileModName;
         if (mName == modelName)
         {
@@ -168,12 +178,13 @@ public class ARVituralManager : MonoBehaviour
         
         // 释放引用和资源
         DestroyImmediate(modelPrefab); // 销毁实例化的对象
-        Resources.UnloadAsset(modelPrefab); // 释放资源
+        Addressables.Release(modelHandle); // 释放资源
         modelPrefab = null;
 
         TraceLog.Instance.Log($"[ARVitualScene] ChangeModel name {mName}", LogLevel.Trace);
 
-        Addressables.LoadAssetAsync<GameObject>(mName).Completed += OnLoadDone;
+        modelHandle = Addressables.LoadAssetAsync<GameObject>(mName);
+        modelHandle.Completed += OnLoadDone;
     }
 
     /// <summary>
@@ -190,7 +201,7 @@ public class ARVituralManager : MonoBehaviour
         }
         end_time = System.DateTime.Now;
         TimeSpan ts = end_time - start_time;
-        long stay = (long)ts.TotalSeconds * 1000;
+        long stay = (long)ts.TotalMilliseconds;
         if (ShowType == 1)
         {
             DataAnalysis.Instance.SceneExist("虚拟AR场景", aRModels.Count, "拍照", net_status, stay);
@@ -222,7 +233,7 @@ public class ARVituralManager : MonoBehaviour
     {
         end_time = System.DateTime.Now;
         TimeSpan ts = end_time - start_time;
-        long stay = (long)ts.TotalSeconds * 1000;
+        long stay = (long)ts.TotalMilliseconds;
         if (ShowType == 1)
         {
             DataAnalysis.Instance.SceneExist("虚拟AR场景", aRModels.Count, "用户退出", net_status, stay);
@@ -289,7 +300,7 @@ public class ARVituralManager : MonoBehaviour
     {
         end_time = System.DateTime.Now;
         TimeSpan ts = end_time - start_time;
-        long stay = (long)ts.TotalSeconds * 1000;
+        long stay = (long)ts.TotalMilliseconds;
         if (ShowType == 1)
         {
             DataAnalysis.Instance.SceneExist("虚拟AR场景", aRModels.Count, "发圈", net_status, stay);
@@ -397,15 +408,15 @@ public class ARVituralManager : MonoBehaviour
         }
 
         TraceLog.Instance.Log("[ARVitualScene] 请求数据Json" + json, LogLevel.Trace);
-        JsonData dataObj = JsonMapper.ToObject(json);
-        if (dataObj == null)
-        {
-            TraceLog.Instance.Log("[ARVitualScene] 请求数据Json 为空", LogLevel.Error);
-            return;
-        }
-
         try
         {
+            JsonData dataObj = JsonMapper.ToObject(json);
+            if (dataObj == null)
+            {
+                TraceLog.Instance.Log("[ARVitualScene] 请求数据Json 为空", LogLevel.Error);
+                return;
+            }
+
             if (dataObj["code"].ToString() == "100")
             {
                 JsonData data = dataObj["modList"];

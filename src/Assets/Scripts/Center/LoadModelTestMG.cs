@@ -15,6 +15,7 @@ public class LoadModelTestMG : MonoBehaviour
     /// 用来展示下载资源的Gameobject
     /// </summary>
     private GameObject modelPrefab;
+    private AsyncOperationHandle<GameObject> modelHandle;
     public GameObject modelParent;
     /// <summary>
     /// 模型的名字
@@ -74,7 +75,9 @@ public class LoadModelTestMG : MonoBehaviour
             if (modelParent.transform.childCount > 0)
             {
                 DestroyImmediate(modelParent.transform.GetChild(0).gameObject);
+                Addressables.Release(modelHandle);
             }
+            modelHandle = obj;
             
             modelPrefab.transform.SetParent(modelParent.transform, false);
             loadingPrefab.SetActive(false);
@@ -84,6 +87,7 @@ public class LoadModelTestMG : MonoBehaviour
             loadingPrefab.SetActive(false);
             string str = "[ModelShowScene] 加载模型失败:" + obj;
             TraceLog.Instance.Log(str, LogLevel.Error);
+            Addressables.Release(obj);
             ShowTipInfo("加载模型失败");
         }
     }

@@ -35,6 +35,7 @@ public class ARShowSceneManager : MonoBehaviour
     private bool canPlane;
     private string modelName;
     private GameObject modelPrefab;
+    private AsyncOperationHandle<GameObject> modelHandle;
 
     public GameObject SVGo;
     private ScrollViewCustom svc;
@@ -273,11 +274,16 @@ public class ARShowSceneManager : MonoBehaviour
     {
         loadingPrefab.SetActive(true);
         TraceLog.Instance.Log("[ARShowScene] LoadModel name " + name, LogLevel.Trace);
-        Addressables.LoadAssetAsync<GameObject>(name).Completed += OnLoadDone;
+        modelHandle = Addressables.LoadAssetAsync<GameObject>(name);
+        modelHandle.Completed += OnLoadDone;
     }
 
     void OnLoadDone(AsyncOperationHandle<GameObject> obj)
     {
+        if (!obj.Equals(modelHandle))
+        {
+            return; // 已切换到其他模型
+        }
          if (obj.Status == AsyncOperationStatus.Succeeded)
          {   
              GameObject readyGo = obj.Result;
@@ -344,6 +350,10 @@ public class ARShowSceneManager : MonoBehaviour
         }
 
         changeBtn.SetActive(false);
+        if (curSelectIndex >= aRModels.Count)
+        {
+            return;
+        }
 
         string fileMod = aRModels[curSelectIndex].fileModName;
         if (fileMod == modelName)
@@ -358,11 +368,12 @@ public class ARShowSceneManager : MonoBehaviour
         //删除之前的
         DestroyImmediate(modelPrefab);
 
-        Resources.UnloadAsset(modelPrefab);
+        Addressables.Release(modelHandle);
         modelPrefab = null;
 
         TraceLog.Instance.Log("[ARShowScene] ChangeModel name " +fileMod, LogLevel.Trace);
-        Addressables.LoadAssetAsync<GameObject>(fileMod).Completed += OnLoadDone;
+        modelHandle = Addressables.LoadAssetAsync<GameObject>(fileMod);
+        modelHandle.Completed += OnLoadDone;
     }
 
     //ARTipInfo
@@ -425,7 +436,7 @@ public class ARShowSceneManager : MonoBehaviour
 
          end_time = System.DateTime.Now;
          TimeSpan ts = end_time-start_time;
-         long delayTime = (long)ts.TotalSeconds * 1000;
+         long delayTime = (long)ts.TotalMilliseconds;
          if( ShowType == 1)
          {
             DataAnalysis.Instance.SceneExist("AR玩偶场景",aRModels.Count,"拍照", net_status ,delayTime);
@@ -459,7 +470,7 @@ public class ARShowSceneManager : MonoBehaviour
     {
         end_time = System.DateTime.Now;
          TimeSpan ts = end_time-start_time;
-         long delayTime = (long)ts.TotalSeconds * 1000; //毫秒
+         long delayTime = (long)ts.TotalMilliseconds; //毫秒
          if( ShowType == 1)
          {
             DataAnalysis.Instance.SceneExist("AR玩偶场景",aRModels.Count,"用户退出", net_status ,delayTime);
@@ -518,7 +529,7 @@ public class ARShowSceneManager : MonoBehaviour
     {
         end_time = System.DateTime.Now;
          TimeSpan ts = end_time-start_time;
-         long delayTime = (long)ts.TotalSeconds * 1000; //毫秒
+         long delayTime = (long)ts.TotalMilliseconds; //毫秒
          if( ShowType == 1)
          {
             DataAnalysis.Instance.SceneExist("AR玩偶场景",aRModels.Count,"用户退出", net_status ,delayTime);
@@ -591,15 +602,15 @@ public class ARShowSceneManager : MonoBehaviour
          }
 
          TraceLog.Instance.Log("[ARShowScene] 请求数据Json" + json, LogLevel.Trace);
-         JsonData dataObject = JsonMapper.ToObject(json);
-         if(dataObject == null)
-         { 
-
-             TraceLog.Instance.Log("[ARShowScene] 请求数据Json 为空", LogLevel.Error);
-             return;
-         }
         try
         {
+             JsonData dataObject = JsonMapper.ToObject(json);
+             if(dataObject == null)
+             { 
+
+                 TraceLog.Instance.Log("[ARShowScene] 请求数据Json 为空", LogLevel.Error);
+                 return;
+             }
               if(dataObject["code"].ToString() == "100")
              {
                 JsonData data = dataObject["modList"];
