@@ -84,7 +84,7 @@ public class App : IDisposable
         Host.RunSeconds(ActionSeconds);
     }
 
-    static int FreePort()
+    public static int FreePort()
     {
         TcpListener l = new TcpListener(IPAddress.Loopback, 0);
         l.Start();

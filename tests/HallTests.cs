@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Text.Json;
+using System.Threading;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.XR.ARFoundation;
@@ -155,6 +156,25 @@ public class HallTests
             Assert.Equal("[]", Saved(h));
             Assert.Equal(1, cell.childCount);
             Assert.NotNull(Harness.Find("ARBoxModelItem_1"));
+        }
+    }
+
+    [Fact]
+    public void ADollHeldUntilTheFingerHasMovedOffItsIconIsStillCarriedToTheCell()
+    {
+        using (Harness h = Open())
+        {
+            h.Run("click OpenSettiong", "click OpenDisplayPanel");
+            Input.SetFinger(0, Harness.Find("ARBoxModelItem_1").transform.position);
+            Host.Frame();
+            Thread.Sleep(350);
+            Host.Frame();   // the hold is over while the finger is still on the icon
+            Input.SetFinger(0, Harness.Find("GeZhi_2").transform.position);
+            Host.Frame();
+            Input.ReleaseAll();
+            h.Run("wait 0.5");
+            Assert.Equal("Doll_Bear", Doll(2));
+            Assert.Equal(Layout(2, "Bear"), Saved(h));
         }
     }
 

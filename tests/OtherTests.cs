@@ -60,6 +60,41 @@ public class OtherTests
     }
 
     [Fact]
+    public void TwoOfTheSameDollStandInTheirTwoCells()
+    {
+        using (Harness h = new Harness(demo: true))
+        {
+            h.Run("send Init 20002");
+            SceneMG.LoadOtherARBox("20002");
+            h.Run("wait 1", "tap 540 900");
+            Assert.Equal("Doll_Bear", T("BOX(Clone)/pos_1").GetChild(0).GetChild(0).name);
+            Assert.Equal("Doll_Bear", T("BOX(Clone)/pos_2").GetChild(0).GetChild(0).name);
+        }
+    }
+
+    [Fact]
+    public void RepliesThatAreNoJSONEndTheLoadingWithTheDefaultHall()
+    {
+        using (Harness h = new Harness(demo: true))
+        using (PageServer page = new PageServer())
+        {
+            AppConst.HttpPre = page.BaseUrl;    // the viewer's collection
+            SceneMG.LoadOtherARBox("10001");
+            h.Run("wait 1");
+            Assert.Null(Harness.Find("Loading"));
+            Assert.Equal("解析数据异常", Harness.Find("TipInfo/Info").GetComponent<Text>().text);
+
+            AppConst.HttpPre = h.App.Server.BaseUrl;
+            AppConst.ConfigHttpPre = page.BaseUrl;  // the visited hall
+            SceneMG.LoadOtherARBox("10001");
+            h.Run("wait 1", "tap 540 900");
+            Assert.Null(Harness.Find("Loading"));
+            Assert.Equal("Wall_defult", T("BOX(Clone)/wall").GetComponent<Renderer>().material.name);
+            Assert.Equal(0, T("BOX(Clone)/pos_1").childCount);
+        }
+    }
+
+    [Fact]
     public void ModelShowLoadsTheModelAndAnotherByName()
     {
         using (Harness h = new Harness())

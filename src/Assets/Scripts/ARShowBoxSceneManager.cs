@@ -189,7 +189,7 @@ public class ARShowBoxSceneManager : MonoBehaviour
         }
         end_time= System.DateTime.Now;
             System.TimeSpan timeSpan = end_time -  start_time;
-            long totalTime =  (long)timeSpan.TotalSeconds * 1000;
+            long totalTime =  (long)timeSpan.TotalMilliseconds;
             DataAnalysis.Instance.SceneExist("AR场馆", modelCount, "拍照",net_status, totalTime);
         NativeBridge.Photo(JsonMapper.ToJson(new ARModel()
         {
@@ -260,7 +260,7 @@ public class ARShowBoxSceneManager : MonoBehaviour
     {
             end_time= System.DateTime.Now;
             System.TimeSpan timeSpan = end_time -  start_time;
-            long totalTime = (long)timeSpan.TotalSeconds * 1000;
+            long totalTime = (long)timeSpan.TotalMilliseconds;
             DataAnalysis.Instance.SceneExist("AR场馆",modelCount, "用户退出",net_status, totalTime);
         TraceLog.Instance.Log("[ARShowBoxScene] Back", LogLevel.Trace,true);
         NativeBridge.UnityExit();

@@ -127,6 +127,7 @@ public class DragAndPut : MonoBehaviour
                 if ((DateTime.Now - start_time).TotalSeconds > 0.3d)
                 {
                     canDrag = true;
+                    GetTarget(finger.ScreenPosition);
                     return;
                 }
             }
@@ -193,7 +194,7 @@ public class DragAndPut : MonoBehaviour
         bool retb = false;
         foreach (var item in RaycastResult)
         {
-            if (item.gameObject.name.Contains(firstTargetName))
+            if (item.gameObject.name == firstTargetName)
             {
                 return true;
             }

@@ -252,15 +252,14 @@ public class ARBoxChangePartMG : MonoBehaviour {
         string curTraceText = "[ARBoxChangePart] RequestPartList ParseData 请求数据Json" + json;
         TraceLog.Instance.Log(curTraceText, LogLevel.Trace, true);
 
-        JsonData decodeJson = JsonMapper.ToObject(json);
-
-        if (decodeJson == null) {
-            TraceLog.Instance.Log("[ARBoxChangePart] RequestPartList ParseData  请求数据Json 为空", LogLevel.Error, true);
-            return;
-        }
-
         //解析json数据
         try {
+            JsonData decodeJson = JsonMapper.ToObject(json);
+
+            if (decodeJson == null) {
+                TraceLog.Instance.Log("[ARBoxChangePart] RequestPartList ParseData  请求数据Json 为空", LogLevel.Error, true);
+                return;
+            }
 
             string code = decodeJson["ErrorCode"].ToString();
             if (code == "0") {
@@ -325,6 +324,8 @@ public class ARBoxChangePartMG : MonoBehaviour {
         if (GameDataManager.UID == null || GameDataManager.UID.Length < 1) {
 
             TraceLog.Instance.Log("用户ID为空", LogLevel.Error, true);
+            m_ARBoxPartChangeUI.Init(m_BoxPartData, m_PartConfig);
+            InitBox();
 
         } else {
 
@@ -384,15 +385,14 @@ public class ARBoxChangePartMG : MonoBehaviour {
         string curTraceText = "[ARBoxChangePart] ParsePartConfigData 请求数据Json" + json;
         TraceLog.Instance.Log(curTraceText, LogLevel.Trace, true);
 
-        JsonData decodeJson = JsonMapper.ToObject(json);
-
-        if (decodeJson == null) {
-            TraceLog.Instance.Log("[ARBoxChangePart] ParsePartConfigData 请求数据Json 为空", LogLevel.Error, true);
-            return;
-        }
-
         //解析json数据
         try {
+            JsonData decodeJson = JsonMapper.ToObject(json);
+
+            if (decodeJson == null) {
+                TraceLog.Instance.Log("[ARBoxChangePart] ParsePartConfigData 请求数据Json 为空", LogLevel.Error, true);
+                return;
+            }
 
             string code = decodeJson["ErrorCode"].ToString();
             if (code == "0") {

@@ -265,7 +265,7 @@ public class ARBoxDollPutMG : MonoBehaviour
       }
       else
       {
-        int count = int.Parse(dictList[dictList.Count - 1].Split('_')[1]) + 1;
+        int count = int.Parse(dictList[dictList.Count - 1].Substring(item.modelName.Length + 1)) + 1;
         holderGo.name = item.modelName + "_" + count;
 
       }
@@ -434,7 +434,7 @@ public class ARBoxDollPutMG : MonoBehaviour
       }
       else
       {
-        int count = int.Parse(dictList[dictList.Count - 1].Split('_')[1]) + 1;
+        int count = int.Parse(dictList[dictList.Count - 1].Substring(aRModelConfig.modelName.Length + 1)) + 1;
         holderGo.name = aRModelConfig.modelName + "_" + count;
       }
       dictList.Add(holderGo.name);
@@ -559,15 +559,15 @@ public class ARBoxDollPutMG : MonoBehaviour
 
     TraceLog.Instance.Log("[ARShowBoxScene] ParseData 请求数据Json" + json, LogLevel.Trace, true);
 
-    JsonData jsonObject = JsonMapper.ToObject(json);
-
-    if (jsonObject == null)
-    {
-      TraceLog.Instance.Log("[ARShowBoxScene] ParseData  请求数据Json 为空", LogLevel.Error, true);
-      return;
-    }
     try
     {
+      JsonData jsonObject = JsonMapper.ToObject(json);
+
+      if (jsonObject == null)
+      {
+        TraceLog.Instance.Log("[ARShowBoxScene] ParseData  请求数据Json 为空", LogLevel.Error, true);
+        return;
+      }
       if (jsonObject["code"].ToString() == "100")
       {
         foreach (JsonData item in jsonObject["modList"])
@@ -650,15 +650,15 @@ public class ARBoxDollPutMG : MonoBehaviour
 
     TraceLog.Instance.Log("[ARShowBoxScene] ParseConfigData 请求数据Json" + json, LogLevel.Trace, true);
 
-    JsonData jsonObject = JsonMapper.ToObject(json);
-
-    if (jsonObject == null)
-    {
-      TraceLog.Instance.Log("[ARShowBoxScene] ParseConfigData 请求数据Json 为空", LogLevel.Error, true);
-      return;
-    }
     try
     {
+      JsonData jsonObject = JsonMapper.ToObject(json);
+
+      if (jsonObject == null)
+      {
+        TraceLog.Instance.Log("[ARShowBoxScene] ParseConfigData 请求数据Json 为空", LogLevel.Error, true);
+        return;
+      }
       string result_code = jsonObject["ErrorCode"].ToString();
       if (result_code == "0")
       {

@@ -447,7 +447,7 @@ public class AROtherBoxScene : MonoBehaviour
             }
             else
             {
-                int num = int.Parse(partentList[partentList.Count - 1].Split('_')[1]) + 1;
+                int num = int.Parse(partentList[partentList.Count - 1].Substring(config.modelName.Length + 1)) + 1;
                 tempParent.name = config.modelName + "_" + num;
             }
             partentList.Add(tempParent.name);
@@ -507,7 +507,7 @@ public class AROtherBoxScene : MonoBehaviour
     {
         if (tipInfoPrefab.activeSelf)
         {
-            CancelInvoke();
+            CancelInvoke("CloseTipInfo");
         }
         if (tipInfoText == null)
         {
@@ -531,7 +531,7 @@ public class AROtherBoxScene : MonoBehaviour
     {
         end_time = DateTime.Now;
         TimeSpan span = end_time - start_time;
-        long duration = (long)span.TotalSeconds * 1000L;
+        long duration = (long)span.TotalMilliseconds;
         DataAnalysis.Instance.SceneExist("参观AR场馆", aRModels.Count, "用户退出", net_status, duration);
         TraceLog.Instance.Log("[AROtherBoxScene] Back", LogLevel.Trace, true);
         NativeBridge.UnityExit();
@@ -616,14 +616,14 @@ public class AROtherBoxScene : MonoBehaviour
             return;
         }
         TraceLog.Instance.Log("[AROtherBoxScene] ParseData 请求数据Json" + json, LogLevel.Trace, true);
-        JsonData jd = JsonMapper.ToObject(json);
-        if (jd == null)
-        {
-            TraceLog.Instance.Log("[AROtherBoxScene] ParseData  请求数据Json 为空", LogLevel.Error, true);
-            return;
-        }
         try
         {
+            JsonData jd = JsonMapper.ToObject(json);
+            if (jd == null)
+            {
+                TraceLog.Instance.Log("[AROtherBoxScene] ParseData  请求数据Json 为空", LogLevel.Error, true);
+                return;
+            }
             if (jd["code"].ToString() == "100")
             {
                 JsonData jsonData = jd["modList"];
@@ -701,14 +701,14 @@ public class AROtherBoxScene : MonoBehaviour
             return;
         }
         TraceLog.Instance.Log("[AROtherBoxScene] ParseConfigData 请求数据Json" + json, LogLevel.Trace, true);
-        JsonData jd = JsonMapper.ToObject(json);
-        if (jd == null)
-        {
-            TraceLog.Instance.Log("[AROtherBoxScene] ParseConfigData 请求数据Json 为空", LogLevel.Error, true);
-            return;
-        }
         try
         {
+            JsonData jd = JsonMapper.ToObject(json);
+            if (jd == null)
+            {
+                TraceLog.Instance.Log("[AROtherBoxScene] ParseConfigData 请求数据Json 为空", LogLevel.Error, true);
+                return;
+            }
             string code = jd["ErrorCode"].ToString();
             if (code == "0")
             {
