@@ -40,7 +40,6 @@ public sealed class Harness : IDisposable
     }
 }
 
-
 /// <summary>A server that answers every request with a web page (200), as a proxy's error page would.</summary>
 public sealed class PageServer : IDisposable
 {
