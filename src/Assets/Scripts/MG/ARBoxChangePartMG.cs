@@ -52,8 +52,7 @@ public class ARBoxChangePartMG : MonoBehaviour {
     private void InitBox() {
 
         // 打印配置文件信息
-        string curTraceText = "[ARBoxChangePart] 配置文件 Wall:" + m_PartConfig.wallName + " Floor:" + m_PartConfig.floorName + " Ceiling:" + m_PartConfig.ceilingName + " Pillors:" + m_PartConfig.pillorsName;
-        TraceLog.Instance.Log(curTraceText, LogLevel.Trace, true);
+        TraceLog.Instance.Log("[ARBoxChangePart] 配置文件 Wall:" + m_PartConfig.wallName + " Floor:" + m_PartConfig.floorName + " Ceiling:" + m_PartConfig.ceilingName + " Pillors:" + m_PartConfig.pillorsName, LogLevel.Trace, true);
 
         // 加载材质或Prefab
         if (m_PartConfig.wallName != null && m_PartConfig.wallName.Length > 1) {
@@ -82,8 +81,7 @@ public class ARBoxChangePartMG : MonoBehaviour {
             m_PartConfig.wallName = m_BoxPartData.Wall[idx].unityname;
 
             // 加载material文件
-            string curTraceTest = "[ARBoxChangePart] 加载墙壁材质:" + m_PartConfig.wallName;
-            TraceLog.Instance.Log(curTraceTest, LogLevel.Trace, true);
+            TraceLog.Instance.Log("[ARBoxChangePart] 加载墙壁材质:" + m_PartConfig.wallName, LogLevel.Trace, true);
             Addressables.LoadAssetAsync<Material>(m_PartConfig.wallName).Completed += OnLoadMaterialDone;
 
             StartCoroutine(UpdatePartConfig());
@@ -100,8 +98,7 @@ public class ARBoxChangePartMG : MonoBehaviour {
             m_PartConfig.floorName = m_BoxPartData.Floor[idx].unityname;
 
             // 加载material文件
-            string curTraceText = "[ARBoxChangePart] 加载地板材质:" + m_PartConfig.floorName;
-            TraceLog.Instance.Log(curTraceText, LogLevel.Trace, true);
+            TraceLog.Instance.Log("[ARBoxChangePart] 加载地板材质:" + m_PartConfig.floorName, LogLevel.Trace, true);
             Addressables.LoadAssetAsync<Material>(m_PartConfig.floorName).Completed += OnLoadMaterialDone;
 
             StartCoroutine(UpdatePartConfig());
@@ -117,8 +114,7 @@ public class ARBoxChangePartMG : MonoBehaviour {
             m_PartConfig.ceilingName = m_BoxPartData.Ceiling[idx].unityname;
 
             // 加载material文件
-            string curTraceText = "[ARBoxChangePart] 加载天花板材质:" + m_PartConfig.ceilingName;
-            TraceLog.Instance.Log(curTraceText, LogLevel.Trace, true);
+            TraceLog.Instance.Log("[ARBoxChangePart] 加载天花板材质:" + m_PartConfig.ceilingName, LogLevel.Trace, true);
             Addressables.LoadAssetAsync<Material>(m_PartConfig.ceilingName).Completed += OnLoadMaterialDone;
 
             StartCoroutine(UpdatePartConfig());
@@ -133,8 +129,7 @@ public class ARBoxChangePartMG : MonoBehaviour {
             m_PartConfig.pillorsName = m_BoxPartData.Pillors[idx].unityname;
 
             // 加载Prefab文件
-            string curTraceText = "[ARBoxChangePart] 加载柱子:" + m_PartConfig.pillorsName;
-            TraceLog.Instance.Log(curTraceText, LogLevel.Trace, true);
+            TraceLog.Instance.Log("[ARBoxChangePart] 加载柱子:" + m_PartConfig.pillorsName, LogLevel.Trace, true);
             Addressables.LoadAssetAsync<GameObject>(m_PartConfig.pillorsName).Completed += OnLoadPrefabDone;
 
             StartCoroutine(UpdatePartConfig());
@@ -170,8 +165,7 @@ public class ARBoxChangePartMG : MonoBehaviour {
 
             }
         } else {
-            string curTraceTest = "[ARBoxChangePart] 加载材质失败:" + obj.ToString();
-            TraceLog.Instance.Log(curTraceTest, LogLevel.Error, true);
+            TraceLog.Instance.Log("[ARBoxChangePart] 加载材质失败:" + obj.ToString(), LogLevel.Error, true);
         }
     }
 
@@ -195,8 +189,7 @@ public class ARBoxChangePartMG : MonoBehaviour {
             go.transform.SetParent(pillarsTrans, false);
 
         } else {
-            string curTraceTest = "[ARBoxChangePart] 加载柱子失败:" + obj.ToString();
-            TraceLog.Instance.Log(curTraceTest, LogLevel.Error, true);
+            TraceLog.Instance.Log("[ARBoxChangePart] 加载柱子失败:" + obj.ToString(), LogLevel.Error, true);
         }
     }
 
@@ -219,8 +212,7 @@ public class ARBoxChangePartMG : MonoBehaviour {
             if (webRequest.result != UnityWebRequest.Result.Success) {
 
                 //提示请求失败
-                string curTraceText = "[ARBoxChangePart] RequestPartList" + webRequest.error + "\n" + webRequest.error;
-                TraceLog.Instance.Log(curTraceText, LogLevel.Error, true);
+                TraceLog.Instance.Log("[ARBoxChangePart] RequestPartList" + webRequest.error + "\n" + webRequest.error, LogLevel.Error, true);
                 ShowTipInfo("网络请求错误");
                 InitBox();
                 m_ARBoxPartChangeUI.Init(m_BoxPartData, m_PartConfig);
@@ -249,8 +241,7 @@ public class ARBoxChangePartMG : MonoBehaviour {
             return;
         }
 
-        string curTraceText = "[ARBoxChangePart] RequestPartList ParseData 请求数据Json" + json;
-        TraceLog.Instance.Log(curTraceText, LogLevel.Trace, true);
+        TraceLog.Instance.Log("[ARBoxChangePart] RequestPartList ParseData 请求数据Json" + json, LogLevel.Trace, true);
 
         //解析json数据
         try {
@@ -347,8 +338,7 @@ public class ARBoxChangePartMG : MonoBehaviour {
                 if (webRequest.result != UnityWebRequest.Result.Success) {
 
                     //提示请求失败
-                    string curTraceText = "[ARBoxChangePart] RequestPartConfig" + webRequest.error + "\n" + webRequest.error;
-                    TraceLog.Instance.Log(curTraceText, LogLevel.Error, true);
+                    TraceLog.Instance.Log("[ARBoxChangePart] RequestPartConfig" + webRequest.error + "\n" + webRequest.error, LogLevel.Error, true);
                     ShowTipInfo("网络请求错误");
 
                     m_ARBoxPartChangeUI.Init(m_BoxPartData, m_PartConfig);
@@ -382,8 +372,7 @@ public class ARBoxChangePartMG : MonoBehaviour {
             return;
         }
 
-        string curTraceText = "[ARBoxChangePart] ParsePartConfigData 请求数据Json" + json;
-        TraceLog.Instance.Log(curTraceText, LogLevel.Trace, true);
+        TraceLog.Instance.Log("[ARBoxChangePart] ParsePartConfigData 请求数据Json" + json, LogLevel.Trace, true);
 
         //解析json数据
         try {
@@ -449,8 +438,7 @@ public class ARBoxChangePartMG : MonoBehaviour {
                 if (webRequest.result != UnityWebRequest.Result.Success) {
 
                     //提示请求失败
-                    string curTraceText = "[ARBoxChangePart] UpdatePartConfig" + webRequest.error + "\n" + webRequest.error;
-                    TraceLog.Instance.Log(curTraceText, LogLevel.Error, true);
+                    TraceLog.Instance.Log("[ARBoxChangePart] UpdatePartConfig" + webRequest.error + "\n" + webRequest.error, LogLevel.Error, true);
                     ShowTipInfo("网络请求错误");
 
                 } else {
@@ -465,8 +453,7 @@ public class ARBoxChangePartMG : MonoBehaviour {
                         yield break;
                     }
 
-                    string curTraceText1 = "[ARBoxChangePart]  UpdatePartConfig 请求返回数据Json" + json;
-                    TraceLog.Instance.Log(curTraceText1, LogLevel.Trace, true);
+                    TraceLog.Instance.Log("[ARBoxChangePart]  UpdatePartConfig 请求返回数据Json" + json, LogLevel.Trace, true);
 
                     JsonData decodeJson = JsonMapper.ToObject(json);
 
