@@ -23,8 +23,7 @@ public class JsonBetterList<T> {
             int i = 0;
             while (i < this.size) {
                 yield return this.buffer[i];
-                int num2 = i + 1;
-                i = num2;
+                i++;
             }
         }
    }
@@ -40,7 +39,7 @@ public class JsonBetterList<T> {
    private void AllocateMore () {
         T[] b = (this.buffer != null) ? new T[UnityEngine.Mathf.Max((this.buffer.Length << 1), 0x20)] : new T[0x20];
         if ((this.buffer != null) && (this.size > 0)) {
-            this.buffer.CopyTo(((Array) b), 0);
+            this.buffer.CopyTo(b, 0);
         }
         this.buffer = b;
     }
