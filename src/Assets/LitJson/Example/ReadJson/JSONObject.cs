@@ -388,7 +388,7 @@ public class JSONObject
         {
             if (null != jsonData && jsonData.Count > index)
             {
-                return list[index]; ;
+                return list[index];
             }
             return null;
         }
