@@ -479,14 +479,14 @@ public class ARVituralManager : MonoBehaviour
             }
             else
             {
-                float js = 1f - Mathf.Abs(i) * 0.2f;
-                if (js < 0.6)
+                float scale = 1f - Mathf.Abs(i) * 0.2f;
+                if (scale < 0.6)
                 {
-                    js = 0.6f;
+                    scale = 0.6f;
                 }
 
                 childItem.transform.Find("mask").gameObject.SetActive(true);
-                childItem.transform.localScale = js * Vector3.one;
+                childItem.transform.localScale = scale * Vector3.one;
             }
         }
     }
@@ -508,14 +508,14 @@ public class ARVituralManager : MonoBehaviour
             }
             else
             {
-                float js = 1f - Mathf.Abs(i - index) * 0.2f;
-                if (js < 0.6)
+                float scale = 1f - Mathf.Abs(i - index) * 0.2f;
+                if (scale < 0.6)
                 {
-                    js = 0.6f;
+                    scale = 0.6f;
                 }
 
                 childItem.transform.Find("mask").gameObject.SetActive(true);
-                childItem.transform.localScale = js * Vector3.one;
+                childItem.transform.localScale = scale * Vector3.one;
             }
         }
     }
@@ -550,14 +550,14 @@ public class ARVituralManager : MonoBehaviour
             }
             else
             {
-                float js = 1f - Mathf.Abs(i - index) * 0.2f;
-                if (js < 0.6)
+                float scale = 1f - Mathf.Abs(i - index) * 0.2f;
+                if (scale < 0.6)
                 {
-                    js = 0.6f;
+                    scale = 0.6f;
                 }
 
                 childItem.transform.Find("mask").gameObject.SetActive(true);
-                childItem.transform.localScale = js * Vector3.one;
+                childItem.transform.localScale = scale * Vector3.one;
             }
         }
     }
