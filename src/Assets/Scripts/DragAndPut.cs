@@ -526,20 +526,20 @@ public class DragAndPut : MonoBehaviour
     /// </summary>
     private int GetARModelByName(string name)
     {
-        int retb = -1;
+        int index = -1;
         for (int i = 0; i < aRModels.Count; i++)
         {
             ARModel model = aRModels[i];
             if (model.fileModName == name)
             {
-                retb = i;
+                index = i;
                 if (model.showModel == false)
                 {
                     break;
                 }
             }
         }
-        return retb;
+        return index;
     }
 
     /// <summary>
