@@ -46,11 +46,11 @@ public class JsonBetterList<T> {
     private void Trim () {
         if (this.size > 0) {
             if (this.size < this.buffer.Length) {
-                T[] localArray = new T[this.size];
+                T[] newList = new T[this.size];
                 for (int i = 0; i < this.size; i++) {
-                    localArray[i] = this.buffer[i];
+                    newList[i] = this.buffer[i];
                 }
-                this.buffer = localArray;
+                this.buffer = newList;
             }
         } else {
             this.buffer = null;
@@ -107,9 +107,9 @@ public class JsonBetterList<T> {
     }
     public bool Remove (T item) {
         if (this.buffer != null) {
-            System.Collections.Generic.EqualityComparer<T> @default = System.Collections.Generic.EqualityComparer<T>.Default;
+            System.Collections.Generic.EqualityComparer<T> comparer = System.Collections.Generic.EqualityComparer<T>.Default;
             for (int i = 0; i < this.size; i++) {
-                if (@default.Equals(this.buffer[i], item)) {
+                if (comparer.Equals(this.buffer[i], item)) {
                     this.size--;
                     this.buffer[i] = default(T);
                     for (int j = i; j < this.size; j++) {
@@ -134,9 +134,9 @@ public class JsonBetterList<T> {
     }
     public T Pop () {
         if ((this.buffer != null) && (this.size != 0)) {
-            T local = this.buffer[--this.size];
+            T item = this.buffer[--this.size];
             this.buffer[this.size] = default(T);
-            return local;
+            return item;
         }
         return default(T);
     }
