@@ -73,8 +73,7 @@ public class CameraInMobile : MonoBehaviour
         m_Asp = m_Cam.aspect;
         m_CamAngle = m_WebCam.videoRotationAngle;
 
-        Vector3 _Angle = m_PanelTrans.localEulerAngles;
-        _Angle = new Vector3(90 - m_CamAngle, -90, 90);
+        Vector3 _Angle = new Vector3(90 - m_CamAngle, -90, 90);
         m_PanelTrans.localEulerAngles = _Angle;
         if (m_IsFront)
         {

@@ -83,7 +83,7 @@ public class CameraInPC : MonoBehaviour {
         m_ScreenWidth = Screen.width;
         m_ScreenHeight = Screen.height;
 
-        m_TextureHeight = m_ScreenWidth; ;
+        m_TextureHeight = m_ScreenWidth;
         m_TextureHeight = m_TextureHeight > c_MaxHeight ? c_MaxHeight : m_TextureHeight;
         m_TextureWidth = m_TextureHeight * c_WHRate;
         yield return null;
