@@ -749,22 +749,22 @@ public class AROtherBoxScene : MonoBehaviour
 
     private Transform DeepFindChild(Transform parent, string targetName)
     {
-        Transform tt = null;
-        tt = parent.Find(targetName);
+        Transform result = null;
+        result = parent.Find(targetName);
 
-        if (tt == null)//直接孩子节点查找不到
+        if (result == null)//直接孩子节点查找不到
         {
             //遍历所有子节点
             foreach (Transform child in parent)
             {
                 //递归盘查当前子节点下是否含有“targetName”,知道查找到某个节点为null，则跳出递归
-                tt = DeepFindChild(child, targetName);
-                if (tt != null)
-                    return tt;
+                result = DeepFindChild(child, targetName);
+                if (result != null)
+                    return result;
             }
         }
 
-        return tt;
+        return result;
     }
 
     void InitBoxPart()
